@@ -3179,21 +3179,21 @@ namespace AlnoNor
         /// A fixed sample receipt with three lines and a discount. It is shared by the receipt
         /// previews, the print preview and the branding checks.
         /// </summary>
-        private static SaleReceipt CreatePreviewReceipt()
+        private static ReceiptData CreatePreviewReceipt()
         {
-            return new SaleReceipt
+            return new ReceiptData
             {
-                ReceiptNumber = "RT260612001",
-                SaleDate = DateTime.Now,
+                Number = "RT260612001",
+                Date = DateTime.Now,
                 PaymentType = "Cash",
+                Subtotal = 4926000m,
                 Discount = 10000m,
-                TotalPrice = 710000m,
-                Status = "Active",
-                Items = new List<SaleLine>
+                Total = 4916000m,
+                Items = new List<ReceiptItem>
                 {
-                    new SaleLine { ProductName = "Смартфон Galaxy A55 256 GB", UnitPrice = 4599000m, Quantity = 1, TotalPrice = 4599000m },
-                    new SaleLine { ProductName = "Защитное стекло Full Glass", UnitPrice = 85000m, Quantity = 3, TotalPrice = 255000m },
-                    new SaleLine { ProductName = "Кабель Type-C", UnitPrice = 36000m, Quantity = 2, TotalPrice = 72000m }
+                    new ReceiptItem { Name = "Смартфон Galaxy A55 256 GB", Price = 4599000m, Quantity = 1, Amount = 4599000m },
+                    new ReceiptItem { Name = "Защитное стекло Full Glass", Price = 85000m, Quantity = 3, Amount = 255000m },
+                    new ReceiptItem { Name = "Кабель Type-C", Price = 36000m, Quantity = 2, Amount = 72000m }
                 }
             };
         }
