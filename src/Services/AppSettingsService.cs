@@ -13,7 +13,7 @@ namespace AlnoNor.Services
         /// Stores whose code matches the managed code in Load are always pointed at this endpoint,
         /// whatever the saved file says.
         /// </summary>
-        private const string ManagedSupabaseEndpoint = "https://pos-cloud.example/functions/v1/shop-sync";
+        private const string ManagedSupabaseEndpoint = "https://pos-sync.example/functions/v1/shop-sync";
         public const int MaxFavoriteProducts = 6;
 
         /// <summary>
