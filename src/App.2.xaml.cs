@@ -2883,6 +2883,9 @@ namespace AlnoNor
             }
             var mainApp = new App();
             mainApp.InitializeComponent();
+            // Every window opened from here on is translated and checked when it loads.
+            UiLocalizationService.RegisterWindowHandler();
+            UiConsistencyService.RegisterWindowHandler();
             // Start-up steps run in order before any window exists: shortcut, instructions,
             // licence, then sync.
             DesktopShortcutService.Ensure(null);
@@ -2901,6 +2904,10 @@ namespace AlnoNor
                 CloudSyncService.Start();
             }
             var mainWindow = new CashierWindow();
+            // The shift dialog comes first, before any section a --show-* switch opens; an owner
+            // mirror never sells, so it needs no shift.
+            if (!WorkstationService.IsOwnerMirror)
+                mainWindow.Loaded += (_, _) => mainWindow.EnsureShiftAtStartup();
             bool autoOpenDashboard = args.Length > 0 &&
                 string.Equals(args[0], "--show-dashboard", StringComparison.OrdinalIgnoreCase);
             bool autoOpenSettings = args.Length > 0 &&

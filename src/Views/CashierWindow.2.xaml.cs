@@ -11,7 +11,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Threading;
 using AlnoNor.Models;
 using AlnoNor.Services;
-using AlnoNor.Security;
 
 namespace AlnoNor.Views;
 

@@ -199,7 +199,7 @@ public sealed partial class CashierWindow : Window
             e.Cancel = true;
     }
 
-    internal bool ApplyShortcutForTest(Key key, ModifierKeys modifiers) => HandleCashierShortcut(key, modifiers, inEditableControl: false);
+    internal bool ApplyShortcutForTest(Key key, ModifierKeys modifiers) => HandleCashierShortcut(key, modifiers, textInputFocused: false);
 
     internal void SelectFirstCartLineForTest()
     {

@@ -60,6 +60,8 @@ public sealed partial class CashierWindow
         DefaultLogoTemplate = LogoEllipse?.ContentTemplate;
         DefaultLogoContent = LogoEllipse?.Content;
 
+        CreateShiftButton();
+        CreateDirectorButton();
         CreateCustomersButton();
         CreateSuspendedCartToolbar();
         CreateModernCheckoutRail();
@@ -212,6 +214,7 @@ public sealed partial class CashierWindow
                 RefreshAll();
             };
         }
+        if (DirectorButton != null) DirectorButton.Click += (_, _) => new DashboardWindow { Owner = this }.ShowDialog();
         QuickAddProductButton.Click += (_, _) =>
         {
             if (new AddProductWindow(null) { Owner = this }.ShowDialog() == true)

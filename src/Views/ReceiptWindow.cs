@@ -212,6 +212,14 @@ public sealed partial class ReceiptWindow:Window
     }
 
     internal static bool AdaptivePrintingValidForTest()=>AdaptiveReceiptPrintService.ValidateProfilesForTest();
+
+    // The values as shown, for the self-tests that scan a window's texts.
+    internal string ReceiptNumberText=>ReceiptNumberValueText.Text;
+    internal string DateText=>ReceiptDateValueText.Text;
+    internal string PaymentTypeText=>ReceiptPaymentValueText.Text;
+    internal string SubtotalText=>ReceiptSubtotalValueText.Text;
+    internal string DiscountText=>ReceiptDiscountValueText.Text;
+    internal string TotalText=>ReceiptTotalValueText.Text;
 }
 
 public sealed class ReceiptData
