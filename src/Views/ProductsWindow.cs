@@ -573,9 +573,9 @@ namespace AlnoNor.Views
 
         private void RefreshProducts()
         {
-            // Archived products are excluded. The totals below use this full list, so they ignore
-            // both the search and the stock filter.
-            var allProducts = repository.GetProducts(includeArchived: false);
+            // Every product is read. The totals below use this full list, so they ignore both the
+            // search and the stock filter.
+            var allProducts = repository.GetProducts(null, false);
             IEnumerable<Product> filtered = allProducts;
             string search = (SearchTextBox.Text ?? string.Empty).Trim();
             // A blank or whitespace-only search skips text matching. A null name or barcode counts
