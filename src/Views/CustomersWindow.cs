@@ -118,7 +118,6 @@ public sealed class CustomersWindow : Window
         customersGrid.Columns.Add(Column(UiLocalizationService.T("PhoneCaps"), "Customer.Phone", 140));
         customersGrid.Columns.Add(Column(UiLocalizationService.T("DebtCaps"), "DebtText", 120));
         customersGrid.SelectionChanged += (_, _) => LoadDebts(0);
-        customersGrid.MouseDoubleClick += (_, _) => EditCustomer();
         customersEmpty = EmptyText(UiLocalizationService.T("CustomersEmpty"));
         Grid.SetRow(customersGrid, 1);
         Grid.SetRow(customersEmpty, 1);
@@ -441,16 +440,18 @@ public sealed class CustomersWindow : Window
 
     /// <summary>
     /// The dialog returns a name and phone even for the selected customer, and the user may type
-    /// another. A listed customer with that name and (when given) that phone takes the debt;
-    /// otherwise a new customer is saved first.
+    /// another. The selected customer takes the debt while its name is kept; otherwise a listed
+    /// customer with that name and (when given) that phone, or else a newly saved one.
     /// </summary>
     private void AddDebt()
     {
-        var dialog = new DebtEditWindow(SelectedCustomer) { Owner = this };
+        var selected = SelectedCustomer;
+        var dialog = new DebtEditWindow(selected) { Owner = this };
         if (dialog.ShowDialog() != true) return;
         Run(() =>
         {
-            var customer = repository.GetCustomers(dialog.CustomerName).FirstOrDefault(candidate =>
+            var customer = selected != null && string.Equals(selected.Name, dialog.CustomerName, StringComparison.OrdinalIgnoreCase) ? selected
+                : repository.GetCustomers(dialog.CustomerName).FirstOrDefault(candidate =>
                 string.Equals(candidate.Name, dialog.CustomerName, StringComparison.OrdinalIgnoreCase) &&
                 (dialog.Phone.Length == 0 || string.Equals(candidate.Phone, dialog.Phone, StringComparison.Ordinal)))
                 ?? repository.SaveCustomer(new Customer { Name = dialog.CustomerName, Phone = dialog.Phone });
@@ -505,13 +506,13 @@ public sealed class CustomersWindow : Window
     }
 
     /// <summary>
-    /// A refused change shows the repository's message, translated when the catalogue holds it,
-    /// and leaves the lists as they were.
+    /// A refused change shows the repository's message, translated when the catalogue holds it.
+    /// The refresh inside the action is then skipped, so the lists keep their previous state.
     /// </summary>
     private void Run(Action action)
     {
         try { action(); }
-        catch (InvalidOperationException exception)
+        catch (Exception exception)
         {
             MessageBox.Show(this, UiLocalizationService.Translate(exception.Message), UiLocalizationService.T("CustomersAndDebts"), MessageBoxButton.OK, MessageBoxImage.Warning);
         }
