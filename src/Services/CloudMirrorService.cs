@@ -242,7 +242,7 @@ public static class CloudMirrorService
         !ShouldPullFullSnapshot(DateTime.UtcNow.AddHours(-1), DateTime.UtcNow) &&
         ShouldPullFullSnapshot(DateTime.UtcNow.AddHours(-25), DateTime.UtcNow);
 
-    private static bool ShouldPullFullSnapshot(DateTime? lastSnapshotUtc, DateTime nowUtc)
+    internal static bool ShouldPullFullSnapshot(DateTime? lastSnapshotUtc, DateTime nowUtc)
     {
         if (lastSnapshotUtc is not { } last) return true;
         // A time read back from the state file may not be marked Utc. Unspecified and Local values
