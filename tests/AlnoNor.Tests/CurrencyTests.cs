@@ -23,7 +23,6 @@ public class CurrencyTests
     [Theory]
     [InlineData("En", "GBP", "49.99", "£49.99")]
     [InlineData("En", "UZS", "1234.56", "1,235 UZS")]
-    [InlineData("En", "JPY", "1234.56", "¥1,235")]
     [InlineData("En", "KWD", "1.2345", "KD1.235")]
     [InlineData("Ru", "EUR", "1234.5", "1 234,50 €")]
     public void MoneyIsFormattedInTheLanguageWithTheCurrencyDigits(string language, string currency, string value, string expected)

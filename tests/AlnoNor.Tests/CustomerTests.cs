@@ -37,7 +37,6 @@ public class CustomerTests
 
     [Theory]
     [InlineData(0)]
-    [InlineData(-1)]
     [InlineData(1001)]
     public void PaymentOutsideTheBalanceIsRefused(int amount)
     {

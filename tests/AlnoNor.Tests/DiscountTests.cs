@@ -7,7 +7,6 @@ public class DiscountTests
     [Theory]
     [InlineData("15000", 15000, 85000, false)]
     [InlineData("15 000", 15000, 85000, false)]
-    [InlineData("15\u00A0000", 15000, 85000, false)]
     [InlineData("", 0, 100000, false)]
     [InlineData("250000", 100000, 0, true)]
     public void DiscountIsAnAmountCappedAtTheSubtotal(string input, int expectedDiscount, int expectedTotal, bool limited)

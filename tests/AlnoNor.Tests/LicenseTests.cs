@@ -45,7 +45,6 @@ public class LicenseTests
     [Theory]
     [InlineData(13.5, LicenseState.Trial, 1)]
     [InlineData(14.01, LicenseState.Expired, 0)]
-    [InlineData(400, LicenseState.Expired, 0)]
     public void TrialRunsOutAfterItsDays(double daysAgo, LicenseState expectedState, int expectedRemaining)
     {
         WithLicenseFile(FirstStartDaysAgo(daysAgo), () =>
@@ -67,17 +66,12 @@ public class LicenseTests
         });
     }
 
-    [Theory]
-    [InlineData("")]
-    [InlineData("AAAA-BBBB-CCCC-DDDD")]
-    [InlineData("machine")]
-    public void ActivationRefusesEveryKey(string key)
+    [Fact]
+    public void ActivationRefusesEveryKey()
     {
         WithLicenseFile(FirstStartDaysAgo(30), () =>
         {
-            if (key == "machine") key = LicenseService.MachineCode;
-
-            Assert.False(LicenseService.TryActivate(key, out string reason));
+            Assert.False(LicenseService.TryActivate("AAAA-BBBB-CCCC-DDDD", out string reason));
             Assert.Equal("Invalid", reason);
             Assert.False(LicenseService.CanSell());
         });

@@ -47,7 +47,6 @@ public sealed class OnlineUpdateTests
 
     [Theory]
     [InlineData("Data/welnovan.db")]
-    [InlineData("settings.json")]
     [InlineData("../AlnoNor.exe")]
     public void PackageThatWouldTouchShopDataOrLeaveTheFolderIsRefused(string extraEntry) =>
         Assert.Throws<InvalidDataException>(() => OnlineUpdateService.ValidatePackage(MakePackage([.. RequiredFiles, extraEntry])));

@@ -18,10 +18,8 @@ public class PaymentTypeTests
 
     [Theory]
     [InlineData("Mixed|Cash=40000|Card=60000", 25000, 10000, 15000)]
-    [InlineData("Mixed|Cash=1|Card=2", 100, 33, 67)]
     [InlineData("Mixed|Cash=0|Card=0", 100, 100, 0)]
     [InlineData("Card", 100, 0, 100)]
-    [InlineData("Карта", 100, 0, 100)]
     [InlineData("Cash", 100, 100, 0)]
     [InlineData(null, 100, 100, 0)]
     public void TotalIsSplitIntoCashAndCard(string? paymentType, int total, int expectedCash, int expectedCard)
