@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace AlnoNor.Services;
 
-public sealed record CurrencyDefinition(string Code, string Symbol, int FractionDigits, string EnglishName);
+public sealed record CurrencyDefinition(string Code, string Symbol, int FractionDigits, string EnglishName, string RussianName);
 
 /// <summary>
 /// The currencies the till can show amounts in. Amounts are written with the interface
@@ -15,62 +15,62 @@ public static class CurrencyCatalogService
 {
     public static IReadOnlyList<CurrencyDefinition> All { get; } = new List<CurrencyDefinition>
     {
-        new("UZS", "UZS", 0, "Uzbekistani som"),
-        new("RUB", "₽", 2, "Russian ruble"),
-        new("USD", "$", 2, "US dollar"),
-        new("EUR", "€", 2, "Euro"),
-        new("GBP", "£", 2, "Pound sterling"),
-        new("TRY", "₺", 2, "Turkish lira"),
-        new("AZN", "₼", 2, "Azerbaijani manat"),
-        new("KZT", "₸", 2, "Kazakhstani tenge"),
-        new("KGS", "сом", 2, "Kyrgyzstani som"),
-        new("TJS", "SM", 2, "Tajikistani somoni"),
-        new("TMT", "m", 2, "Turkmenistani manat"),
-        new("BYN", "Br", 2, "Belarusian ruble"),
-        new("UAH", "₴", 2, "Ukrainian hryvnia"),
-        new("GEL", "₾", 2, "Georgian lari"),
-        new("AMD", "֏", 2, "Armenian dram"),
-        new("MDL", "L", 2, "Moldovan leu"),
-        new("CNY", "¥", 2, "Chinese yuan"),
-        new("JPY", "¥", 0, "Japanese yen"),
-        new("KRW", "₩", 0, "South Korean won"),
-        new("INR", "₹", 2, "Indian rupee"),
-        new("PKR", "Rs", 2, "Pakistani rupee"),
-        new("AFN", "؋", 2, "Afghan afghani"),
-        new("IRR", "﷼", 2, "Iranian rial"),
-        new("AED", "AED", 2, "UAE dirham"),
-        new("SAR", "SAR", 2, "Saudi riyal"),
-        new("QAR", "QAR", 2, "Qatari riyal"),
-        new("KWD", "KD", 3, "Kuwaiti dinar"),
-        new("ILS", "₪", 2, "Israeli new shekel"),
-        new("EGP", "E£", 2, "Egyptian pound"),
-        new("CHF", "CHF", 2, "Swiss franc"),
-        new("PLN", "zł", 2, "Polish zloty"),
-        new("CZK", "Kč", 2, "Czech koruna"),
-        new("HUF", "Ft", 2, "Hungarian forint"),
-        new("RON", "lei", 2, "Romanian leu"),
-        new("BGN", "лв", 2, "Bulgarian lev"),
-        new("RSD", "дин", 2, "Serbian dinar"),
-        new("SEK", "kr", 2, "Swedish krona"),
-        new("NOK", "kr", 2, "Norwegian krone"),
-        new("DKK", "kr", 2, "Danish krone"),
-        new("ISK", "kr", 0, "Icelandic krona"),
-        new("CAD", "CA$", 2, "Canadian dollar"),
-        new("AUD", "A$", 2, "Australian dollar"),
-        new("NZD", "NZ$", 2, "New Zealand dollar"),
-        new("HKD", "HK$", 2, "Hong Kong dollar"),
-        new("SGD", "S$", 2, "Singapore dollar"),
-        new("MYR", "RM", 2, "Malaysian ringgit"),
-        new("THB", "฿", 2, "Thai baht"),
-        new("VND", "₫", 0, "Vietnamese dong"),
-        new("IDR", "Rp", 2, "Indonesian rupiah"),
-        new("PHP", "₱", 2, "Philippine peso"),
-        new("MNT", "₮", 2, "Mongolian tugrik"),
-        new("BRL", "R$", 2, "Brazilian real"),
-        new("MXN", "MX$", 2, "Mexican peso"),
-        new("ARS", "AR$", 2, "Argentine peso"),
-        new("ZAR", "R", 2, "South African rand"),
-        new("NGN", "₦", 2, "Nigerian naira")
+        new("UZS", "UZS", 0, "Uzbekistani som", "Узбекский сум"),
+        new("RUB", "₽", 2, "Russian ruble", "Российский рубль"),
+        new("USD", "$", 2, "US dollar", "Доллар США"),
+        new("EUR", "€", 2, "Euro", "Евро"),
+        new("GBP", "£", 2, "Pound sterling", "Фунт стерлингов"),
+        new("TRY", "₺", 2, "Turkish lira", "Турецкая лира"),
+        new("AZN", "₼", 2, "Azerbaijani manat", "Азербайджанский манат"),
+        new("KZT", "₸", 2, "Kazakhstani tenge", "Казахстанский тенге"),
+        new("KGS", "сом", 2, "Kyrgyzstani som", "Киргизский сом"),
+        new("TJS", "SM", 2, "Tajikistani somoni", "Таджикский сомони"),
+        new("TMT", "m", 2, "Turkmenistani manat", "Туркменский манат"),
+        new("BYN", "Br", 2, "Belarusian ruble", "Белорусский рубль"),
+        new("UAH", "₴", 2, "Ukrainian hryvnia", "Украинская гривна"),
+        new("GEL", "₾", 2, "Georgian lari", "Грузинский лари"),
+        new("AMD", "֏", 2, "Armenian dram", "Армянский драм"),
+        new("MDL", "L", 2, "Moldovan leu", "Молдавский лей"),
+        new("CNY", "¥", 2, "Chinese yuan", "Китайский юань"),
+        new("JPY", "¥", 0, "Japanese yen", "Японская иена"),
+        new("KRW", "₩", 0, "South Korean won", "Южнокорейская вона"),
+        new("INR", "₹", 2, "Indian rupee", "Индийская рупия"),
+        new("PKR", "Rs", 2, "Pakistani rupee", "Пакистанская рупия"),
+        new("AFN", "؋", 2, "Afghan afghani", "Афганский афгани"),
+        new("IRR", "﷼", 2, "Iranian rial", "Иранский риал"),
+        new("AED", "AED", 2, "UAE dirham", "Дирхам ОАЭ"),
+        new("SAR", "SAR", 2, "Saudi riyal", "Саудовский риял"),
+        new("QAR", "QAR", 2, "Qatari riyal", "Катарский риал"),
+        new("KWD", "KD", 3, "Kuwaiti dinar", "Кувейтский динар"),
+        new("ILS", "₪", 2, "Israeli new shekel", "Израильский шекель"),
+        new("EGP", "E£", 2, "Egyptian pound", "Египетский фунт"),
+        new("CHF", "CHF", 2, "Swiss franc", "Швейцарский франк"),
+        new("PLN", "zł", 2, "Polish zloty", "Польский злотый"),
+        new("CZK", "Kč", 2, "Czech koruna", "Чешская крона"),
+        new("HUF", "Ft", 2, "Hungarian forint", "Венгерский форинт"),
+        new("RON", "lei", 2, "Romanian leu", "Румынский лей"),
+        new("BGN", "лв", 2, "Bulgarian lev", "Болгарский лев"),
+        new("RSD", "дин", 2, "Serbian dinar", "Сербский динар"),
+        new("SEK", "kr", 2, "Swedish krona", "Шведская крона"),
+        new("NOK", "kr", 2, "Norwegian krone", "Норвежская крона"),
+        new("DKK", "kr", 2, "Danish krone", "Датская крона"),
+        new("ISK", "kr", 0, "Icelandic krona", "Исландская крона"),
+        new("CAD", "CA$", 2, "Canadian dollar", "Канадский доллар"),
+        new("AUD", "A$", 2, "Australian dollar", "Австралийский доллар"),
+        new("NZD", "NZ$", 2, "New Zealand dollar", "Новозеландский доллар"),
+        new("HKD", "HK$", 2, "Hong Kong dollar", "Гонконгский доллар"),
+        new("SGD", "S$", 2, "Singapore dollar", "Сингапурский доллар"),
+        new("MYR", "RM", 2, "Malaysian ringgit", "Малайзийский ринггит"),
+        new("THB", "฿", 2, "Thai baht", "Тайский бат"),
+        new("VND", "₫", 0, "Vietnamese dong", "Вьетнамский донг"),
+        new("IDR", "Rp", 2, "Indonesian rupiah", "Индонезийская рупия"),
+        new("PHP", "₱", 2, "Philippine peso", "Филиппинское песо"),
+        new("MNT", "₮", 2, "Mongolian tugrik", "Монгольский тугрик"),
+        new("BRL", "R$", 2, "Brazilian real", "Бразильский реал"),
+        new("MXN", "MX$", 2, "Mexican peso", "Мексиканское песо"),
+        new("ARS", "AR$", 2, "Argentine peso", "Аргентинское песо"),
+        new("ZAR", "R", 2, "South African rand", "Южноафриканский рэнд"),
+        new("NGN", "₦", 2, "Nigerian naira", "Нигерийская найра")
     };
 
     private static readonly Dictionary<string, CurrencyDefinition> ByCode = All.ToDictionary(item => item.Code, StringComparer.OrdinalIgnoreCase);
@@ -94,8 +94,8 @@ public static class CurrencyCatalogService
     }
 
     /// <summary>
-    /// Codes that the interface has no translation for are named in English, as
-    /// "symbol  name (code)" like the translated ones.
+    /// Codes that the interface has no translation for are named in Russian for the Russian
+    /// interface and in English for the others, as "symbol  name (code)" like the translated ones.
     /// </summary>
     public static string GetDisplayName(string code, string language)
     {
@@ -104,15 +104,22 @@ public static class CurrencyCatalogService
             return code ?? string.Empty;
         }
 
-        return definition.Symbol + "  " + definition.EnglishName + " (" + definition.Code + ")";
+        var name = string.Equals(language, "Ru", StringComparison.OrdinalIgnoreCase) ? definition.RussianName : definition.EnglishName;
+        return definition.Symbol + "  " + name + " (" + definition.Code + ")";
     }
 
-    /// <summary>A blank query matches every currency; otherwise the code or the shown name must contain it.</summary>
+    /// <summary>
+    /// A blank query matches every currency; otherwise the code, the shown name, or the currency's
+    /// Russian or English name must contain it, so "фунт" finds the pound in any interface language.
+    /// </summary>
     public static bool Matches(string code, string query, string displayName)
     {
         var text = (query ?? string.Empty).Trim();
+        ByCode.TryGetValue(code ?? string.Empty, out var definition);
         return text.Length == 0 ||
                (code ?? string.Empty).Contains(text, StringComparison.OrdinalIgnoreCase) ||
-               (displayName ?? string.Empty).Contains(text, StringComparison.OrdinalIgnoreCase);
+               (displayName ?? string.Empty).Contains(text, StringComparison.OrdinalIgnoreCase) ||
+               (definition is not null && (definition.RussianName.Contains(text, StringComparison.OrdinalIgnoreCase) ||
+                                           definition.EnglishName.Contains(text, StringComparison.OrdinalIgnoreCase)));
     }
 }

@@ -6,7 +6,8 @@ namespace AlnoNor.Services;
 /// <summary>
 /// Where the till keeps its database and backups. WELNOVAN_DATA_DIR wins; otherwise the data
 /// lives in a "Data" folder beside the program folder, the layout that --storage-layout-self-test
-/// checks. The folder is fixed for the life of the process.
+/// checks. Backups go to a "Backups" folder beside the data folder, where AppSettingsService
+/// looks for settings archives. The folders are fixed for the life of the process.
 /// </summary>
 public static class DataStorageService
 {
@@ -14,7 +15,7 @@ public static class DataStorageService
 
     public static string DatabasePath => Path.Combine(DataDirectory, "welnovan.db");
 
-    public static string BackupDirectory => Path.Combine(DataDirectory, "Backups");
+    public static string BackupDirectory => Path.Combine(Path.GetDirectoryName(DataDirectory) ?? DataDirectory, "Backups");
 
     public static void EnsureReady()
     {

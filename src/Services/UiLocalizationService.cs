@@ -473,6 +473,7 @@ public static class UiLocalizationService
         Add("CustomersCaps", "КЛИЕНТЫ", "MIJOZLAR", "CUSTOMERS");
         Add("SettingsCaps", "НАСТРОЙКИ", "SOZLAMALAR", "SETTINGS");
         Add("ShiftCaps", "СМЕНА", "SMENA", "SHIFT");
+        AddAll("Director", "Директор", "Direktor", "Director", "Müdür", "Direktor", "Directeur", "Director", "Direttore", "Direktor", "Директор");
         // Top bar and empty-cart prompt are generated in code rather than in XAML.
         Add("ShiftOpen", "СМЕНА ОТКРЫТА", "SMENA OCHIQ", "SHIFT OPEN");
         Add("OpenShift", "ОТКРЫТЬ СМЕНУ", "SMENANI OCHISH", "OPEN SHIFT");

@@ -45,12 +45,12 @@ public class CurrencyTests
     }
 
     [Theory]
-    [InlineData("GBP", new[] { "GBP" })]
-    [InlineData("фунт", new[] { "GBP" })]
-    [InlineData("лира", new[] { "TRY" })]
-    public void SearchMatchesTheCodeOrTheShownName(string query, string[] expected)
+    [InlineData("Ru", "GBP", new[] { "GBP" })]
+    [InlineData("Ru", "лира", new[] { "TRY" })]
+    [InlineData("En", "фунт", new[] { "GBP", "EGP" })]
+    public void SearchMatchesTheCodeOrTheShownName(string language, string query, string[] expected)
     {
-        var found = WithLanguageAndCurrency("Ru", "UZS", () => CurrencyCatalogService.All
+        var found = WithLanguageAndCurrency(language, "UZS", () => CurrencyCatalogService.All
             .Where(item => CurrencyCatalogService.Matches(item.Code, query, UiLocalizationService.CurrencyDisplayName(item.Code)))
             .Select(item => item.Code)
             .ToArray());
