@@ -2883,9 +2883,6 @@ namespace AlnoNor
             }
             var mainApp = new App();
             mainApp.InitializeComponent();
-            // Every window opened from here on is translated and checked when it loads.
-            UiLocalizationService.RegisterWindowHandler();
-            UiConsistencyService.RegisterWindowHandler();
             // Start-up steps run in order before any window exists: shortcut, instructions,
             // licence, then sync.
             DesktopShortcutService.Ensure(null);
