@@ -153,15 +153,15 @@ public sealed class CustomerRepository
         using var connection = Open();
         using var command = connection.CreateCommand();
         // Имя клиента сохраняется как снимок: переименование карточки не меняет историю старых документов.
-        command.CommandText = "INSERT INTO CustomerDebts (CustomerId, CustomerName, Description, Amount, CreatedAt, PaidAt, Note, LegacyId) SELECT Id, Name, $description, $amount, $date, NULL, $note, NULL FROM Customers WHERE Id=$customer; SELECT CASE WHEN changes()=0 THEN 0 ELSE last_insert_rowid() END;";
+        command.CommandText = "INSERT INTO CustomerDebts (CustomerId, CustomerName, Description, Amount, CreatedAt, PaidAt, Note, LegacyId) SELECT Id, Name, $description, $amount, $date, NULL, $note, NULL FROM Customers WHERE Id=$customer; SELECT last_insert_rowid();";
         command.Parameters.AddWithValue("$customer", customerId);
         command.Parameters.AddWithValue("$description", description.Trim());
         command.Parameters.AddWithValue("$amount", SqlDecimal(amount));
         command.Parameters.AddWithValue("$date", SqlDate(createdAt));
         command.Parameters.AddWithValue("$note", (note ?? string.Empty).Trim());
-        // INSERT ... SELECT adds no row when the customer id does not exist. A pooled connection
-        // keeps last_insert_rowid() from its earlier use, so changes() decides: no row gives 0,
-        // which this check turns into "not found".
+        // INSERT ... SELECT adds no row when the customer id does not exist. last_insert_rowid()
+        // belongs to this fresh connection, so it then returns 0, which this check turns into "not
+        // found".
         var debtId = Convert.ToInt64(command.ExecuteScalar(), CultureInfo.InvariantCulture);
         if (debtId <= 0) throw new InvalidOperationException("Клиент не найден.");
         return GetDebt(debtId)!;
@@ -348,11 +348,12 @@ public sealed class CustomerRepository
 
     /// <summary>
     /// Every call opens its own connection, and callers dispose it. Mode=ReadWriteCreate creates
-    /// the database file if it is absent.
+    /// the database file if it is absent. Pooling=False keeps each connection fresh, so AddDebt's
+    /// last_insert_rowid() is never an earlier use's.
     /// </summary>
     private static SqliteConnection Open()
     {
-        var connection = new SqliteConnection($"Data Source={DataStorageService.DatabasePath};Mode=ReadWriteCreate;Cache=Shared");
+        var connection = new SqliteConnection($"Data Source={DataStorageService.DatabasePath};Mode=ReadWriteCreate;Cache=Shared;Pooling=False");
         connection.Open();
         using (var command = connection.CreateCommand())
         {
