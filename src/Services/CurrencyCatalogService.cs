@@ -77,9 +77,9 @@ public static class CurrencyCatalogService
 
     public static bool IsSupported(string code) => !string.IsNullOrWhiteSpace(code) && ByCode.ContainsKey(code.Trim());
 
-    /// <summary>An unknown code is shown with two fraction digits.</summary>
+    /// <summary>An empty code is UZS, as in the settings; an unknown one is shown with two fraction digits.</summary>
     public static int GetFractionDigits(string code) =>
-        !string.IsNullOrWhiteSpace(code) && ByCode.TryGetValue(code.Trim(), out var definition) ? definition.FractionDigits : 2;
+        ByCode.TryGetValue(string.IsNullOrWhiteSpace(code) ? "UZS" : code.Trim(), out var definition) ? definition.FractionDigits : 2;
 
     /// <summary>
     /// The culture's own currency pattern with this currency's symbol: "£1,234.56" in en-US,

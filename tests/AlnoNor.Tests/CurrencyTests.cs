@@ -36,6 +36,7 @@ public class CurrencyTests
     public void EveryCurrencyIsShownWithItsOwnSymbol()
     {
         Assert.True(CurrencyCatalogService.All.Count >= 50);
+        Assert.Equal(0, CurrencyCatalogService.GetFractionDigits(""));
         Assert.Equal(CurrencyCatalogService.All.Count, CurrencyCatalogService.All.Select(item => item.Code.ToUpperInvariant()).Distinct().Count());
         foreach (var definition in CurrencyCatalogService.All)
         {
