@@ -15,11 +15,13 @@ for (var i = 0; i + 1 < args.Length; i += 2)
 
 var store = new StandInStore("demo-shop", "stand-in-sync-secret-0123456789", "owner@demo.local", "owner-password") { Name = "Demo shop" };
 await using var server = await CloudStandInServer.StartAsync(port, certificatePath, "stand-in-api-key", [store]);
+// Wine matches the certificate's names only against DNS names, so the settings say localhost.
+var address = $"https://localhost:{new Uri(server.BaseAddress).Port}";
 Console.WriteLine($"""
-    Cloud stand-in on {server.BaseAddress} (certificate: {certificatePath})
-      till:  CloudSyncEndpoint={server.BaseAddress}{CloudStandInServer.UploadPath}  CloudStoreCode={store.Code}
+    Cloud stand-in on {address} (certificate: {certificatePath})
+      till:  CloudSyncEndpoint={address}{CloudStandInServer.UploadPath}  CloudStoreCode={store.Code}
              CloudSyncSecret={store.Secret}  CloudApiKey=stand-in-api-key
-      owner: CloudMirrorSupabaseUrl={server.BaseAddress}  CloudMirrorAnonKey=stand-in-api-key
+      owner: CloudMirrorSupabaseUrl={address}  CloudMirrorAnonKey=stand-in-api-key
              CloudMirrorEmail={store.OwnerEmail}  CloudMirrorPassword={store.OwnerPassword}
     """);
 await server.WaitForShutdownAsync();
