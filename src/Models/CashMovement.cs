@@ -8,7 +8,7 @@ public class CashMovement
     public long ShiftId { get; set; }
     public string Type { get; set; } = "Deposit";
     public decimal Amount { get; set; }
-    public string Note { get; set; } = "";
+    public string Note { get; set; } = string.Empty;
     public DateTime CreatedAt { get; set; }
 
     public string TimeText => CreatedAt.ToString("dd.MM.yyyy HH:mm");

@@ -4,15 +4,15 @@ public class CustomerDebt
 {
     public long Id { get; set; }
     public long CustomerId { get; set; }
-    public string CustomerName { get; set; } = "";
-    public string Description { get; set; } = "";
+    public string CustomerName { get; set; } = string.Empty;
+    public string Description { get; set; } = string.Empty;
     public decimal Amount { get; set; }
     public decimal PaidAmount { get; set; }
     public DateTime CreatedAt { get; set; }
     public DateTime? PaidAt { get; set; }
-    public string Note { get; set; } = "";
+    public string Note { get; set; } = string.Empty;
     public bool IsCancelled { get; set; }
-    public string LastPaymentMethod { get; set; } = "";
+    public string LastPaymentMethod { get; set; } = string.Empty;
     public DateTime? LastPaymentAt { get; set; }
 
     /// <summary>

@@ -7,5 +7,5 @@ public class DebtPayment
     public decimal Amount { get; set; }
     public DateTime PaidAt { get; set; }
     public string PaymentMethod { get; set; } = "Cash";
-    public string Note { get; set; } = "";
+    public string Note { get; set; } = string.Empty;
 }

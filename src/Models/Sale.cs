@@ -8,9 +8,9 @@ namespace AlnoNor.Models;
 public class Sale
 {
     public int Id { get; set; }
-    public string ProductName { get; set; } = "";
+    public string ProductName { get; set; } = string.Empty;
     public decimal TotalPrice { get; set; }
-    public string PaymentType { get; set; } = "";
+    public string PaymentType { get; set; } = string.Empty;
     public DateTime SaleDate { get; set; }
 
     public string TotalText => AppSettingsService.FormatMoney(TotalPrice);

@@ -8,7 +8,7 @@ public class SuspendedCart
     public DateTime CreatedAt { get; set; }
     public decimal DiscountPercent { get; set; }
     public decimal DiscountAmount { get; set; }
-    public string Note { get; set; } = "";
+    public string Note { get; set; } = string.Empty;
     public List<SuspendedCartItem> Items { get; set; } = [];
     public int ItemsCount { get; set; }
     public int UnitsCount { get; set; }

@@ -5,8 +5,8 @@ public class SuspendedCartItem
     public long Id { get; set; }
     public long CartId { get; set; }
     public int ProductId { get; set; }
-    public string ProductName { get; set; } = "";
-    public string Barcode { get; set; } = "";
+    public string ProductName { get; set; } = string.Empty;
+    public string Barcode { get; set; } = string.Empty;
     public decimal UnitPrice { get; set; }
     public int Quantity { get; set; }
 

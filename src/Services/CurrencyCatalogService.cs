@@ -5,7 +5,23 @@ using System.Linq;
 
 namespace AlnoNor.Services;
 
-public sealed record CurrencyDefinition(string Code, string Symbol, int FractionDigits, string EnglishName, string RussianName);
+public sealed class CurrencyDefinition
+{
+    public CurrencyDefinition(string code, string symbol, int fractionDigits, string englishName, string russianName)
+    {
+        Code = code;
+        Symbol = symbol;
+        FractionDigits = fractionDigits;
+        EnglishName = englishName;
+        RussianName = russianName;
+    }
+
+    public string Code { get; private set; }
+    public string Symbol { get; private set; }
+    public int FractionDigits { get; private set; }
+    public string EnglishName { get; private set; }
+    public string RussianName { get; private set; }
+}
 
 /// <summary>
 /// The currencies the till can show amounts in. Amounts are written with the interface

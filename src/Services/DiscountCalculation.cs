@@ -6,9 +6,9 @@ namespace AlnoNor.Services;
 /// </summary>
 public sealed class DiscountCalculation
 {
-    public bool IsValid { get; init; }
-    public bool WasLimited { get; init; }
-    public decimal RequestedAmount { get; init; }
-    public decimal DiscountAmount { get; init; }
-    public decimal Total { get; init; }
+    public bool IsValid { get; set; }
+    public bool WasLimited { get; set; }
+    public decimal RequestedAmount { get; set; }
+    public decimal DiscountAmount { get; set; }
+    public decimal Total { get; set; }
 }

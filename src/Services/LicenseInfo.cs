@@ -4,11 +4,11 @@ namespace AlnoNor.Services;
 
 public sealed class LicenseInfo
 {
-    public LicenseState State { get; init; }
-    public int TrialDaysRemaining { get; init; }
-    public DateTime? ExpiresAtUtc { get; init; }
-    public string MachineCode { get; init; } = "";
-    public string Customer { get; init; } = "";
+    public LicenseState State { get; set; }
+    public int TrialDaysRemaining { get; set; }
+    public DateTime? ExpiresAtUtc { get; set; }
+    public string MachineCode { get; set; } = "";
+    public string Customer { get; set; } = "";
 
     public bool CanSell => State != LicenseState.Expired;
 }
