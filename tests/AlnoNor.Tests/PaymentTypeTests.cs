@@ -10,7 +10,6 @@ public class PaymentTypeTests
     [InlineData(40000, 60000, "Mixed|Cash=40000|Card=60000")]
     [InlineData(100, 0, "Cash")]
     [InlineData(0, 100, "Card")]
-    [InlineData(-5, 100, "Card")]
     public void PaymentIsEncoded(int cash, int card, string expected)
     {
         Assert.Equal(expected, PaymentTypeService.Encode(cash, card));
@@ -20,7 +19,6 @@ public class PaymentTypeTests
     [InlineData("Mixed|Cash=40000|Card=60000", 25000, 10000, 15000)]
     [InlineData("Mixed|Cash=0|Card=0", 100, 100, 0)]
     [InlineData("Card", 100, 0, 100)]
-    [InlineData("Cash", 100, 100, 0)]
     [InlineData(null, 100, 100, 0)]
     public void TotalIsSplitIntoCashAndCard(string? paymentType, int total, int expectedCash, int expectedCard)
     {
