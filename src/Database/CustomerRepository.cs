@@ -339,7 +339,7 @@ public sealed class CustomerRepository
             PaidAt = reader.IsDBNull(6) ? null : ParseDate(reader.GetValue(6)),
             Note = reader.IsDBNull(7) ? string.Empty : Convert.ToString(reader.GetValue(7), CultureInfo.InvariantCulture) ?? string.Empty,
             IsCancelled = !reader.IsDBNull(8) && Convert.ToInt32(reader.GetValue(8), CultureInfo.InvariantCulture) != 0,
-            PaidAmount = ParseDecimal(reader.GetValue(9)),
+            PaidAmount = reader.GetValue(9) is double paidSum ? Convert.ToDecimal(paidSum) : ParseDecimal(reader.GetValue(9)),
             LastPaymentMethod = reader.IsDBNull(10) ? string.Empty : Convert.ToString(reader.GetValue(10), CultureInfo.InvariantCulture) ?? string.Empty,
             LastPaymentAt = reader.IsDBNull(11) ? null : ParseDate(reader.GetValue(11))
         };
