@@ -329,7 +329,7 @@ CREATE INDEX IF NOT EXISTS IX_CashMovements_ShiftId ON CashMovements(ShiftId);";
         // Invariant parsing comes first because SqlDecimal writes invariant text such as "12.50".
         // Current culture is the fallback for values such as "12,50". Text that fails both parses
         // reads as 0.
-        if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal invariant)) return invariant;
+        if (decimal.TryParse(text, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimal invariant)) return invariant;
         if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.CurrentCulture, out decimal current)) return current;
         return 0m;
     }
