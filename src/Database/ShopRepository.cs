@@ -740,7 +740,8 @@ ORDER BY r.SaleDate DESC";
         // on the unique LegacyId and LegacyDebtId indexes, which SQLite lets hold many NULLs. The
         // order matters: customers first, because debts look up customer Ids; then debts, because
         // payments join on CustomerDebts.LegacyId. Name-only customers get LegacyId NULL, so only
-        // the NOT EXISTS name check prevents duplicates. A debt's Amount is Price times Quantity,
+        // the NOT EXISTS name check and the GROUP BY on the name prevent duplicates, and such a
+        // customer is dated by the earliest of its debts. A debt's Amount is Price times Quantity,
         // with a non-positive quantity counted as 1. For example, price '2.5' and quantity 4 store
         // '10.0'. Each paid legacy debt gets one DebtPayments row for its full amount.
         command.CommandText = @"
@@ -856,9 +857,10 @@ CREATE UNIQUE INDEX IF NOT EXISTS IX_DebtPayments_LegacyDebtId ON DebtPayments(L
 INSERT OR IGNORE INTO Customers (Id, Name, Phone, Note, CreatedAt, IsArchived, LegacyId)
 SELECT Id, Name, '', 'Импортирован из старой версии', COALESCE(RegisteredAt, datetime('now')), 0, Id FROM LegacyCustomers;
 INSERT INTO Customers (Name, Phone, Note, CreatedAt, IsArchived, LegacyId)
-SELECT DISTINCT CustomerName, '', 'Импортирован из старого долга', COALESCE(CreatedAt, datetime('now')), 0, NULL
+SELECT d.CustomerName, '', 'Импортирован из старого долга', COALESCE(MIN(d.CreatedAt), datetime('now')), 0, NULL
 FROM LegacyDebts d
-WHERE d.CustomerId IS NULL AND COALESCE(d.CustomerName,'')<>'' AND NOT EXISTS (SELECT 1 FROM Customers c WHERE c.Name=d.CustomerName);
+WHERE d.CustomerId IS NULL AND COALESCE(d.CustomerName,'')<>'' AND NOT EXISTS (SELECT 1 FROM Customers c WHERE c.Name=d.CustomerName)
+GROUP BY d.CustomerName;
 INSERT OR IGNORE INTO CustomerDebts (CustomerId, CustomerName, Description, Amount, CreatedAt, PaidAt, Note, LegacyId)
 SELECT COALESCE((SELECT c.Id FROM Customers c WHERE c.LegacyId=d.CustomerId LIMIT 1),
                 (SELECT c.Id FROM Customers c WHERE c.Name=d.CustomerName LIMIT 1)),
