@@ -196,9 +196,9 @@ namespace AlnoNor.Services
         }
 
         /// <summary>
-        /// Any failure, including a failed write-back, yields default settings rather than an
-        /// exception. The legacy cloud values are pulled in only when the current file has none of
-        /// its own.
+        /// Any read failure yields default settings rather than an exception; a failed write-back
+        /// keeps the loaded settings. The legacy cloud values are pulled in only when the current
+        /// file has none of its own.
         /// </summary>
         private static AppSettingsState Load()
         {
@@ -217,7 +217,7 @@ namespace AlnoNor.Services
                         state.CloudSyncEndpoint = NormalizeCloudValue(legacy.CloudSyncEndpoint).TrimEnd('/');
                         state.CloudStoreCode = NormalizeCloudValue(legacy.CloudStoreCode).ToLowerInvariant();
                         state.CloudSyncSecret = NormalizeCloudValue(legacy.CloudSyncSecret);
-                        WriteState(state);
+                        try { WriteState(state); } catch { }
                     }
                 }
 
@@ -258,7 +258,7 @@ namespace AlnoNor.Services
 
                 if (changed)
                 {
-                    WriteState(state);
+                    try { WriteState(state); } catch { }
                 }
 
                 NormalizeFavoriteProducts(state);
