@@ -47,7 +47,7 @@ public static class OfflineSaleQueueService
 
         lock (FileLock)
         {
-            var pending = ReadUnsafe();
+            var pending = ReadUnsafe(forWrite: true);
             if (!pending.Any(item => string.Equals(item.RequestId, requestId, StringComparison.OrdinalIgnoreCase)))
             {
                 // A blank payment type is stored as Cash. Lines are copied, so later edits to the
@@ -109,7 +109,7 @@ public static class OfflineSaleQueueService
 
             lock (FileLock)
             {
-                var pending = ReadUnsafe();
+                var pending = ReadUnsafe(forWrite: true);
                 // Only the sent sale is removed, by RequestId; sales queued during the send
                 // remain.
                 pending.RemoveAll(item =>
@@ -206,9 +206,10 @@ public static class OfflineSaleQueueService
     };
 
     /// <summary>
-    /// A missing, unreadable or malformed file reads as an empty list.
+    /// A missing, unreadable or malformed file reads as an empty list. Before a write, forWrite
+    /// lets a read error through, so a briefly locked queue is not replaced by an empty one.
     /// </summary>
-    private static List<PendingSale> ReadUnsafe()
+    private static List<PendingSale> ReadUnsafe(bool forWrite = false)
     {
         try
         {
@@ -220,7 +221,7 @@ public static class OfflineSaleQueueService
             return JsonSerializer.Deserialize<List<PendingSale>>(File.ReadAllText(QueuePath), JsonOptions)
                    ?? new List<PendingSale>();
         }
-        catch
+        catch (Exception exception) when (!forWrite || exception is JsonException)
         {
             return new List<PendingSale>();
         }
