@@ -202,7 +202,10 @@ public static class OnlineUpdateService
         var temporaryPath = packagePath + ".download";
         byte[] bytes;
         using (var client = CreateClient())
+        {
+            client.Timeout = Timeout.InfiniteTimeSpan;
             bytes = await client.GetByteArrayAsync(manifest.PackageUrl);
+        }
         if (bytes == null || bytes.Length == 0) throw new InvalidDataException("Downloaded update package is empty.");
         File.WriteAllBytes(temporaryPath, bytes);
         string actualHash;
@@ -379,8 +382,8 @@ public static class OnlineUpdateService
 
     private static HttpClient CreateClient()
     {
-        // This timeout covers the whole package download in DownloadAsync, because
-        // GetByteArrayAsync buffers the full body.
+        // DownloadAsync lifts this timeout for the package, because GetByteArrayAsync buffers
+        // the full body.
         var client = new HttpClient { Timeout = TimeSpan.FromSeconds(35) };
         client.DefaultRequestHeaders.UserAgent.ParseAdd("AlnoNor/" + CurrentVersion);
         return client;
