@@ -35,7 +35,11 @@ public sealed class PosCalculatorEngine
             var trailingSeparator = input.EndsWith(".", StringComparison.Ordinal);
             // Formatting drops a trailing ".", so it is added back and "12." still shows the
             // separator while typing.
-            var text = Value.ToString("0.################", UiLocalizationService.CurrentCulture);
+            // Typed fraction digits keep their count, so "1.0" still shows its trailing zero.
+            var separatorIndex = input.IndexOf('.');
+            var text = separatorIndex >= 0 && !trailingSeparator
+                ? Value.ToString("F" + (input.Length - separatorIndex - 1).ToString(CultureInfo.InvariantCulture), UiLocalizationService.CurrentCulture)
+                : Value.ToString("0.################", UiLocalizationService.CurrentCulture);
             if (trailingSeparator) text += UiLocalizationService.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             return text;
         }
