@@ -901,7 +901,7 @@ public static class UiConsistencyService
             return;
         }
 
-        if (button.Content is string text)
+        if (button.Content is string text && !BindingOperations.IsDataBound(button, ContentControl.ContentProperty))
         {
             button.Content = SentenceCase(text);
             return;
@@ -925,7 +925,7 @@ public static class UiConsistencyService
         TextBlock? block = button.Content as TextBlock;
         if (block is null)
         {
-            if (button.Content is not string)
+            if (button.Content is not string || BindingOperations.IsDataBound(button, ContentControl.ContentProperty))
             {
                 return;
             }
