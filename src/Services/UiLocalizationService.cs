@@ -375,12 +375,12 @@ public static class UiLocalizationService
         // Only plain string content is translated; element content is handled when the walk
         // reaches it. A HeaderedContentControl also matches this branch, so both its content and
         // its header are checked.
-        if (item is ContentControl content && content.Content is string value)
+        if (item is ContentControl content && content.Content is string value && !BindingOperations.IsDataBound(content, ContentControl.ContentProperty))
             content.Content = Translate(value);
-        if (item is HeaderedContentControl header && header.Header is string caption)
+        if (item is HeaderedContentControl header && header.Header is string caption && !BindingOperations.IsDataBound(header, HeaderedContentControl.HeaderProperty))
             header.Header = Translate(caption);
         // ToolTip objects are left alone; only a string tooltip is replaced.
-        if (item is FrameworkElement element && element.ToolTip is string tip)
+        if (item is FrameworkElement element && element.ToolTip is string tip && !BindingOperations.IsDataBound(element, FrameworkElement.ToolTipProperty))
             element.ToolTip = Translate(tip);
         // DataGrid columns are not visual children, so their string headers are translated here.
         if (item is DataGrid grid)
