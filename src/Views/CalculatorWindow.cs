@@ -261,7 +261,9 @@ public sealed class CalculatorWindow : Window
         // Alt combinations arrive as Key.System with the real key in SystemKey, so digits and
         // operators still work while Alt is held.
         var key = e.Key == Key.System ? e.SystemKey : e.Key;
-        if (key >= Key.D0 && key <= Key.D9)
+        if (key == Key.D8 && Keyboard.Modifiers.HasFlag(ModifierKeys.Shift))
+            calculator.ApplyOperator("*");
+        else if (key >= Key.D0 && key <= Key.D9)
             calculator.InputDigit(key - Key.D0);
         else if (key >= Key.NumPad0 && key <= Key.NumPad9)
             calculator.InputDigit(key - Key.NumPad0);
