@@ -174,7 +174,9 @@ void Export()
  foreach(Sale sale in visibleSales){csv.Append(sale.Id).Append(';').Append(Escape(sale.ProductName)).Append(';').Append(sale.TotalPrice.ToString(CultureInfo.InvariantCulture)).Append(';').Append(Escape(sale.PaymentText)).Append(';').AppendLine(sale.SaleDate.ToString("yyyy-MM-dd HH:mm:ss"));}
  // UTF8Encoding(true) writes a byte order mark so spreadsheet programs read Cyrillic text as
  // UTF-8.
- File.WriteAllText(save.FileName,csv.ToString(),new UTF8Encoding(true));MessageBox.Show(this,string.Format(UiLocalizationService.T("ReportSaved"),save.FileName),UiLocalizationService.T("ReportsTitleCaps"),MessageBoxButton.OK,MessageBoxImage.Information);
+ try{File.WriteAllText(save.FileName,csv.ToString(),new UTF8Encoding(true));}
+ catch(Exception ex) when(ex is IOException||ex is UnauthorizedAccessException){MessageBox.Show(this,ex.Message,UiLocalizationService.T("ReportsTitleCaps"),MessageBoxButton.OK,MessageBoxImage.Error);return;}
+ MessageBox.Show(this,string.Format(UiLocalizationService.T("ReportSaved"),save.FileName),UiLocalizationService.T("ReportsTitleCaps"),MessageBoxButton.OK,MessageBoxImage.Information);
 }
 /// <summary>
 /// Inner quotes are doubled and the whole value is quoted, so semicolons inside names stay in one
