@@ -1470,7 +1470,8 @@ namespace AlnoNor.Views
                 pendingLogoPath = settings.LogoPath;
             }
 
-            settings.Language = Convert.ToString(LanguageComboBox.SelectedValue);
+            string selectedLanguage = Convert.ToString(LanguageComboBox.SelectedValue);
+            if (!string.IsNullOrWhiteSpace(selectedLanguage)) settings.Language = selectedLanguage;
             string selectedCurrency = Convert.ToString(CurrencyComboBox.SelectedValue);
             // The currency is kept when the search has left nothing selected. A blank value here
             // means the filter hid the selection, not that the user chose nothing.
