@@ -511,7 +511,7 @@ namespace AlnoNor.Views
         /// accepts signs, parentheses and currency symbols, so each caller applies its own lower
         /// bound afterwards.
         /// </summary>
-        private static bool TryMoney(string text, out decimal value) { string prepared = (text ?? "").Replace(" ", ""); return decimal.TryParse(prepared, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.CurrentCulture, out value) || decimal.TryParse(prepared, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out value); }
+        private static bool TryMoney(string text, out decimal value) { string prepared = (text ?? "").Replace(" ", ""); System.Globalization.NumberStyles styles = System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands; return decimal.TryParse(prepared, styles, System.Globalization.CultureInfo.CurrentCulture, out value) || decimal.TryParse(prepared, styles, System.Globalization.CultureInfo.InvariantCulture, out value); }
         /// <summary>
         /// A frozen brush is read-only and can be shared across elements without change tracking.
         /// </summary>
