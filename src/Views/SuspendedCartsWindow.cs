@@ -138,7 +138,7 @@ public sealed class SuspendedCartsWindow : Window
         cartsGrid.Columns.Add(Column(UiLocalizationService.T("SuspendedCartTotal"), "TotalText", 160));
         cartsGrid.SelectionChanged += (_, _) => UpdateButtons();
         cartsGrid.MouseDoubleClick += (_, _) => RestoreSelected();
-        cartsGrid.KeyDown += (_, e) =>
+        cartsGrid.PreviewKeyDown += (_, e) =>
         {
             if (e.Key == System.Windows.Input.Key.Enter)
             {
