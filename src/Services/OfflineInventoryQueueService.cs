@@ -121,7 +121,7 @@ public static class OfflineInventoryQueueService
 
             lock (FileLock)
             {
-                var pending = ReadUnsafe();
+                var pending = ReadUnsafe(forWrite: true);
                 // Removal is by RequestId, not LocalId. If the item was edited during the send,
                 // its newer entry has a new id and stays queued.
                 pending.RemoveAll(item =>
@@ -218,7 +218,7 @@ public static class OfflineInventoryQueueService
     {
         lock (FileLock)
         {
-            var pending = ReadUnsafe();
+            var pending = ReadUnsafe(forWrite: true);
             // Dropping earlier entries for this id keeps only the latest state. The new entry has
             // a fresh timestamp, so it sorts last.
             pending.RemoveAll(item => item.LocalId == change.LocalId);
@@ -236,10 +236,10 @@ public static class OfflineInventoryQueueService
     }
 
     /// <summary>
-    /// A missing, unreadable or malformed file reads as an empty list, and the next write replaces
-    /// it.
+    /// A missing, unreadable or malformed file reads as an empty list. Before a write, forWrite
+    /// lets a read error through, so a briefly locked queue is not replaced by an empty one.
     /// </summary>
-    private static List<PendingInventoryChange> ReadUnsafe()
+    private static List<PendingInventoryChange> ReadUnsafe(bool forWrite = false)
     {
         try
         {
@@ -251,7 +251,7 @@ public static class OfflineInventoryQueueService
             return JsonSerializer.Deserialize<List<PendingInventoryChange>>(File.ReadAllText(QueuePath), JsonOptions)
                    ?? new List<PendingInventoryChange>();
         }
-        catch
+        catch (Exception exception) when (!forWrite || exception is JsonException)
         {
             return new List<PendingInventoryChange>();
         }
