@@ -371,7 +371,7 @@ public sealed class CustomerRepository
         var raw = Convert.ToString(value, CultureInfo.InvariantCulture);
         // The invariant culture is tried first because that is how SqlDecimal writes values; the
         // current culture is the fallback. Null, DBNull or unparseable text yields 0.
-        if (decimal.TryParse(raw, NumberStyles.Any, CultureInfo.InvariantCulture, out var invariant)) return invariant;
+        if (decimal.TryParse(raw, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var invariant)) return invariant;
         if (decimal.TryParse(raw, NumberStyles.Any, CultureInfo.CurrentCulture, out var localized)) return localized;
         return 0M;
     }

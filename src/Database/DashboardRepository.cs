@@ -238,7 +238,7 @@ public sealed class DashboardRepository
         }
 
         var text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? "0";
-        if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out var invariant))
+        if (decimal.TryParse(text, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var invariant))
         {
             return invariant;
         }

@@ -991,7 +991,7 @@ FROM LegacyDebts d JOIN CustomerDebts cd ON cd.LegacyId=d.Id WHERE d.IsPaid=1;
     {
         if (value == null || value == DBNull.Value) return 0;
         string text = Convert.ToString(value, CultureInfo.InvariantCulture) ?? string.Empty;
-        if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out decimal parsed)) return parsed;
+        if (decimal.TryParse(text, NumberStyles.Any & ~NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out decimal parsed)) return parsed;
         if (decimal.TryParse(text, NumberStyles.Any, CultureInfo.CurrentCulture, out parsed)) return parsed;
         return 0;
     }
