@@ -1,5 +1,7 @@
 using AlnoNor.Database;
 using AlnoNor.Models;
+using AlnoNor.Services;
+using Microsoft.Data.Sqlite;
 
 namespace AlnoNor.Tests;
 
@@ -33,6 +35,42 @@ public class CustomerTests
         Assert.Equal(new[] { "Card", "Cash" }, repository.GetPayments(debt.Id).Select(value => value.PaymentMethod));
         Assert.Empty(repository.GetDebts(customer.Id, includePaid: false));
         Assert.Single(repository.GetDebts(customer.Id, includePaid: true));
+    }
+
+    [Fact]
+    public void CentPaymentsThatAddUpToTheDebtCloseIt()
+    {
+        var customer = NewCustomer();
+        var debt = repository.AddDebt(customer.Id, "Pen", 0.8m, "", DateTime.Now);
+
+        repository.AddPayment(debt.Id, 0.7m, "Cash", "", DateTime.Now);
+        repository.AddPayment(debt.Id, 0.1m, "Cash", "", DateTime.Now);
+
+        Assert.Equal(0m, repository.GetDebt(debt.Id)!.Balance);
+        Assert.Empty(repository.GetDebts(customer.Id, includePaid: false));
+    }
+
+    [Fact]
+    public void LegacyDebtsOfOneNameImportOneCustomer()
+    {
+        _ = new ShopRepository();
+        string name = "Legacy Customer " + Guid.NewGuid().ToString("N")[..10];
+        using (var connection = new SqliteConnection("Data Source=" + DataStorageService.DatabasePath + ";Pooling=False"))
+        {
+            connection.Open();
+            using var command = connection.CreateCommand();
+            command.CommandText = "INSERT INTO LegacyDebts (Id, CustomerId, CustomerName, ProductName, Quantity, Price, CreatedAt, IsPaid) VALUES ($first, NULL, $name, 'Tea', 1, '5', '2024-01-02 10:00:00', 0), ($second, NULL, $name, 'Rice', 2, '3', '2024-03-04 10:00:00', 0)";
+            long id = Random.Shared.NextInt64(1_000_000, long.MaxValue / 2);
+            command.Parameters.AddWithValue("$first", id);
+            command.Parameters.AddWithValue("$second", id + 1);
+            command.Parameters.AddWithValue("$name", name);
+            command.ExecuteNonQuery();
+        }
+
+        _ = new ShopRepository();
+
+        var customer = Assert.Single(repository.GetCustomers(name));
+        Assert.Equal((2, 11m), (customer.OpenDebtsCount, customer.OpenDebt));
     }
 
     [Theory]
