@@ -7,7 +7,7 @@ namespace AlnoNor.Views;
 
 /// <summary>
 /// What the markup compiler would generate for CashierWindow.xaml, written by hand because
-/// CashierWindow.3.cs implements both connectors itself: the named elements, in the
+/// CashierWindow.Sale.cs implements both connectors itself: the named elements, in the
 /// connection-id order of ConnectionNames, and InitializeComponent. The build keeps the
 /// generated CashierWindow.g.cs out of the compile (AlnoNor.csproj).
 /// </summary>
