@@ -312,16 +312,16 @@ public sealed partial class CashierWindow : Window
             FavoriteProductsCard.Effect = Shadow(0.04, 9, 1);
         }
 
-        Brush actionBackground = darkTheme ? Brush(214, 238, 226) : Brush(22, 92, 61);
-        Brush actionBorder = darkTheme
+        Brush actionText = darkTheme ? Brush(214, 238, 226) : Brush(22, 92, 61);
+        Brush actionBackground = darkTheme
             ? VerticalBrush(Color.FromRgb(38, 55, 49), Color.FromRgb(29, 43, 39))
             : VerticalBrush(Color.FromRgb(255, 255, 255), Color.FromRgb(238, 246, 242));
-        Brush actionShadow = darkTheme ? Brush(73, 98, 88) : Brush(187, 208, 198);
+        Brush actionBorder = darkTheme ? Brush(73, 98, 88) : Brush(187, 208, 198);
 
-        StyleModernQuickActionButton(ProductsNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("InventoryCaps")), actionBackground, actionBorder, actionShadow);
-        StyleModernQuickActionButton(SalesNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("ReportsCaps")), actionBackground, actionBorder, actionShadow);
-        StyleModernQuickActionButton(CustomersNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("CustomersCaps")), actionBackground, actionBorder, actionShadow);
-        StyleModernQuickActionButton(CalculatorButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("CalculatorTitle")), actionBackground, actionBorder, actionShadow);
+        StyleModernQuickActionButton(ProductsNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("InventoryCaps")), actionText, actionBackground, actionBorder);
+        StyleModernQuickActionButton(SalesNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("ReportsCaps")), actionText, actionBackground, actionBorder);
+        StyleModernQuickActionButton(CustomersNavButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("CustomersCaps")), actionText, actionBackground, actionBorder);
+        StyleModernQuickActionButton(CalculatorButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("CalculatorTitle")), actionText, actionBackground, actionBorder);
 
         StyleCheckoutButton(DeleteOneButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("RemoveCaps")), Brushes.Transparent, darkTheme ? Brush(252, 165, 165) : Brush(185, 28, 28), darkTheme ? Brush(153, 27, 27) : Brush(239, 68, 68));
         StyleCheckoutButton(ClearCartButton, UiConsistencyService.SentenceCase(UiLocalizationService.T("ClearCaps")), darkTheme ? Brush(30, 41, 59) : Brush(248, 250, 252), primaryText, softLine);
