@@ -1549,10 +1549,10 @@ namespace AlnoNor
                     // Cash must open the payment window only while the change calculator is on.
                     // Card must open it even after the calculator is turned off.
                     bool enabledSaved = settings.SetChangeCalculatorForTest(true);
-                    bool enabledOpensPayment = CashierWindow.ShouldOpenPaymentWindowForTest("Cash", AppSettingsService.Current.UseChangeCalculator);
+                    bool enabledOpensPayment = CashierWindow.ShouldOpenPaymentWindow("Cash", AppSettingsService.Current.UseChangeCalculator);
                     bool disabledSaved = settings.SetChangeCalculatorForTest(false);
-                    bool disabledSkipsPayment = !CashierWindow.ShouldOpenPaymentWindowForTest("Cash", AppSettingsService.Current.UseChangeCalculator);
-                    bool otherTenderUnchanged = CashierWindow.ShouldOpenPaymentWindowForTest("Card", AppSettingsService.Current.UseChangeCalculator);
+                    bool disabledSkipsPayment = !CashierWindow.ShouldOpenPaymentWindow("Cash", AppSettingsService.Current.UseChangeCalculator);
+                    bool otherTenderUnchanged = CashierWindow.ShouldOpenPaymentWindow("Card", AppSettingsService.Current.UseChangeCalculator);
                     bool persisted = false;
                     string settingsPath = Path.Combine(AppSettingsService.SettingsDirectoryPath, "settings.json");
                     // This is a plain text search of the settings file. It matches only when the

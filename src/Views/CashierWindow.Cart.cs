@@ -456,7 +456,7 @@ public sealed partial class CashierWindow : Window
         var discountCalculation = CalculateDiscount(subtotal);
         // Cash without the change calculator skips the dialog and records the exact total as
         // received.
-        if (!ShouldOpenPaymentWindowForTest(preferredMode, AppSettingsService.Current.UseChangeCalculator))
+        if (!ShouldOpenPaymentWindow(preferredMode, AppSettingsService.Current.UseChangeCalculator))
         {
             CompleteSale("Cash");
             FocusScanner(false);
@@ -470,7 +470,7 @@ public sealed partial class CashierWindow : Window
         FocusScanner(false);
     }
 
-    internal static bool ShouldOpenPaymentWindowForTest(string preferredMode, bool useChangeCalculator) =>
+    internal static bool ShouldOpenPaymentWindow(string preferredMode, bool useChangeCalculator) =>
         useChangeCalculator || !string.Equals(preferredMode, "Cash", StringComparison.OrdinalIgnoreCase);
 
     private void CompleteSale(string paymentType)
