@@ -540,7 +540,7 @@ public partial class CashierWindow
 
         // The rail takes over the column's grid cell and its child position. The index is clamped
         // to the shrunken child count.
-        var columnIndex = shopLayout.Children.IndexOf(leftColumn);
+        var railChildIndex = shopLayout.Children.IndexOf(leftColumn);
         var column = Grid.GetColumn(leftColumn);
         var row = Grid.GetRow(leftColumn);
         var rowSpan = Grid.GetRowSpan(leftColumn);
@@ -551,7 +551,7 @@ public partial class CashierWindow
         ModernRightRail.SetResourceReference(Border.BackgroundProperty, "PanelBrush");
         ModernRightRail.SetResourceReference(Border.BorderBrushProperty, "LineBrush");
         Grid.SetColumn(ModernRightRail, column); Grid.SetRow(ModernRightRail, row); Grid.SetRowSpan(ModernRightRail, rowSpan);
-        shopLayout.Children.Insert(Math.Max(0, Math.Min(columnIndex, shopLayout.Children.Count)), ModernRightRail);
+        shopLayout.Children.Insert(Math.Max(0, Math.Min(railChildIndex, shopLayout.Children.Count)), ModernRightRail);
         RefreshModernCheckoutPanel();
     }
 }
