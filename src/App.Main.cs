@@ -297,12 +297,12 @@ namespace AlnoNor
                     var state = AppSettingsService.Current;
                     // A freshly constructed state carries the built-in default API key, and the
                     // loaded key must equal it exactly (ordinal comparison).
-                    string oldDefaultKey = new AppSettingsState().CloudApiKey;
+                    string defaultApiKey = new AppSettingsState().CloudApiKey;
                     bool valid = state.CloudSyncEnabled &&
                         state.MultiTerminalEnabled &&
                         string.Equals(state.CloudStoreCode, "tashkent-main", StringComparison.OrdinalIgnoreCase) &&
                         string.Equals(state.CloudSyncEndpoint, "https://pos-sync.example/functions/v1/shop-sync", StringComparison.OrdinalIgnoreCase) &&
-                        string.Equals(state.CloudApiKey, oldDefaultKey, StringComparison.Ordinal) &&
+                        string.Equals(state.CloudApiKey, defaultApiKey, StringComparison.Ordinal) &&
                         string.Equals(state.CloudSyncSecret, "preserve-me", StringComparison.Ordinal);
 
                     File.WriteAllText(outputPath,
@@ -310,7 +310,7 @@ namespace AlnoNor
                         "enabled=" + state.CloudSyncEnabled.ToString().ToLowerInvariant() + "\r\n" +
                         "multi_terminal=" + state.MultiTerminalEnabled.ToString().ToLowerInvariant() + "\r\n" +
                         "endpoint_repaired=" + string.Equals(state.CloudSyncEndpoint, "https://pos-sync.example/functions/v1/shop-sync", StringComparison.OrdinalIgnoreCase).ToString().ToLowerInvariant() + "\r\n" +
-                        "api_key_repaired=" + string.Equals(state.CloudApiKey, oldDefaultKey, StringComparison.Ordinal).ToString().ToLowerInvariant() + "\r\n" +
+                        "api_key_repaired=" + string.Equals(state.CloudApiKey, defaultApiKey, StringComparison.Ordinal).ToString().ToLowerInvariant() + "\r\n" +
                         "private_secret_preserved=" + string.Equals(state.CloudSyncSecret, "preserve-me", StringComparison.Ordinal).ToString().ToLowerInvariant() + "\r\n");
                 }
                 catch (Exception ex)
