@@ -740,7 +740,7 @@ namespace AlnoNor
                 string packagePath = args.Length > 2 ? args[2] : string.Empty;
                 try
                 {
-                    if (!Version.TryParse("2.6.21", out var current))
+                    if (!Version.TryParse(OnlineUpdateService.CurrentVersion, out var current))
                         current = new Version(1, 0, 0);
                     // Version.Build is -1 when the parsed string has only major and minor parts,
                     // so Math.Max keeps the bumped build at 1 or more. For example, 3.4 becomes
@@ -754,7 +754,7 @@ namespace AlnoNor
                         Sha256 = new string('a', 64),
                         ReleaseNotes = "test"
                     };
-                    var same = new OnlineUpdateManifest { Version = "2.6.21" };
+                    var same = new OnlineUpdateManifest { Version = OnlineUpdateService.CurrentVersion };
                     // The bumped manifest must count as newer, and one carrying the current
                     // version number must not.
                     bool versionValid = OnlineUpdateService.IsNewer(newer) && !OnlineUpdateService.IsNewer(same);
@@ -765,7 +765,7 @@ namespace AlnoNor
                     if (!string.IsNullOrWhiteSpace(packagePath))
                         OnlineUpdateService.ValidatePackage(packagePath);
                     File.WriteAllText(outputPath, "status=" + (versionValid && autoPolicy && packageValid ? "ok" : "error") +
-                        "\r\ncurrent=2.6.21" +
+                        "\r\ncurrent=" + OnlineUpdateService.CurrentVersion +
                         "\r\nnewer=" + versionValid +
                         "\r\nautomatic_check_hours=" + (autoPolicy ? "24" : "error") +
                         "\r\npackage=" + (!string.IsNullOrWhiteSpace(packagePath) ? "validated" : "not-supplied") + "\r\n");
@@ -824,7 +824,7 @@ namespace AlnoNor
                     // This makes a live online check, so its result depends on network access and
                     // on what the update service returns at that moment.
                     var online = OnlineUpdateService.CheckAsync().GetAwaiter().GetResult();
-                    File.WriteAllText(outputPath, "status=ok\r\ncurrent=2.6.21\r\nonline=" + online.Version +
+                    File.WriteAllText(outputPath, "status=ok\r\ncurrent=" + OnlineUpdateService.CurrentVersion + "\r\nonline=" + online.Version +
                         "\r\nnewer=" + OnlineUpdateService.IsNewer(online) + "\r\n");
                 }
                 catch (Exception ex)

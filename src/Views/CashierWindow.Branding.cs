@@ -28,7 +28,7 @@ public sealed partial class CashierWindow : Window
         if (WelcomeText != null)
             WelcomeText.Text = UiLocalizationService.T("WelcomeMessage").Replace("{0}", programName);
         if (VersionTextBlock != null)
-            VersionTextBlock.Text = "POS  •  2.6.21";
+            VersionTextBlock.Text = "POS  •  " + OnlineUpdateService.CurrentVersion;
         if (BarcodePlaceholderText != null)
             BarcodePlaceholderText.Text = UiLocalizationService.T("SmartScannerPlaceholder");
         if (BarcodeTextBox != null)

@@ -77,7 +77,7 @@ public sealed partial class CashierWindow
         CartDataGrid.ItemsSource = cart;
         HeaderLicenseStatusText.Text = "OFFLINE";
         HeaderCloudStatusText.Text = "LOCAL";
-        VersionTextBlock.Text = "POS  •  2.6.21";
+        VersionTextBlock.Text = "POS  •  " + OnlineUpdateService.CurrentVersion;
         ApplyPremiumDesign();
         ApplyBranding();
         UiLocalizationService.RegisterLanguageRefresh(this, RefreshFavoriteProducts);
