@@ -1731,7 +1731,7 @@ namespace AlnoNor
                         repository.CloseShift(existing.Id, repository.GetSnapshot(existing).ExpectedCash, "Подготовка теста", DateTime.Now);
                     var openedAt = DateTime.Now;
                     var shift = repository.OpenShift(100000m, "Автоматическая проверка", openedAt, "Анна", "Иванова");
-                    var sales = new ShopRepository();
+                    var shopRepository = new ShopRepository();
                     var product = new AlnoNor.Models.Product
                     {
                         Name = "Тест смены",
@@ -1739,14 +1739,14 @@ namespace AlnoNor
                         Price = 10000m,
                         Quantity = 3
                     };
-                    sales.SaveProduct(product);
+                    shopRepository.SaveProduct(product);
                     // One cash sale of 10000 and one card sale of 20000, two units at 10000, made
                     // while the shift is open. The product starts with 3 units, so both sales have
                     // stock.
-                    sales.SaveSale(new[] {
+                    shopRepository.SaveSale(new[] {
                         new SaleLine { ProductId = product.Id, ProductName = product.Name, UnitPrice = 10000m, Quantity = 1, TotalPrice = 10000m }
                     }, "Cash", DateTime.Now);
-                    sales.SaveSale(new[] {
+                    shopRepository.SaveSale(new[] {
                         new SaleLine { ProductId = product.Id, ProductName = product.Name, UnitPrice = 10000m, Quantity = 2, TotalPrice = 20000m }
                     }, "Card", DateTime.Now);
                     repository.AddMovement(shift.Id, "Deposit", 50000m, "Размен", DateTime.Now);
