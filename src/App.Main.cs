@@ -3034,8 +3034,8 @@ namespace AlnoNor
             {
                 // String content is taken as it is. Other content is turned into text only when
                 // the control has no tooltip, while the tooltip itself is taken in every case.
-                if (contentControl.Content is string)
-                    CollectCyrillicText((string)contentControl.Content, values);
+                if (contentControl.Content is string text)
+                    CollectCyrillicText(text, values);
                 else if (contentControl.ToolTip == null)
                     CollectCyrillicText(contentControl.Content == null ? null : contentControl.Content.ToString(), values);
             }
@@ -3105,8 +3105,8 @@ namespace AlnoNor
             var contentControl = node as ContentControl;
             if (contentControl != null)
             {
-                if (contentControl.Content is string)
-                    CollectTextValue((string)contentControl.Content, values);
+                if (contentControl.Content is string text)
+                    CollectTextValue(text, values);
                 else if (contentControl.ToolTip == null)
                     CollectTextValue(contentControl.Content == null ? null : contentControl.Content.ToString(), values);
             }
