@@ -759,12 +759,11 @@ namespace AlnoNor
                     // version number must not.
                     bool versionValid = OnlineUpdateService.IsNewer(newer) && !OnlineUpdateService.IsNewer(same);
                     bool autoPolicy = OnlineUpdateService.AutomaticNotificationPolicyValidForTest;
-                    bool packageValid = true;
                     // The package is checked only when a path is given, and ValidatePackage
                     // signals trouble by throwing into the catch below.
                     if (!string.IsNullOrWhiteSpace(packagePath))
                         OnlineUpdateService.ValidatePackage(packagePath);
-                    File.WriteAllText(outputPath, "status=" + (versionValid && autoPolicy && packageValid ? "ok" : "error") +
+                    File.WriteAllText(outputPath, "status=" + (versionValid && autoPolicy ? "ok" : "error") +
                         "\r\ncurrent=" + OnlineUpdateService.CurrentVersion +
                         "\r\nnewer=" + versionValid +
                         "\r\nautomatic_check_hours=" + (autoPolicy ? "24" : "error") +
