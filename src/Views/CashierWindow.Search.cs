@@ -126,13 +126,13 @@ public sealed partial class CashierWindow : Window
         FavoriteProductsGrid.Children.Clear();
 
         // Keeps the saved id order. A null id list counts as empty, and ids with no match in
-        // searchableProducts are dropped. Take(6) runs after the filter, so missing ids do not use
+        // searchableProducts are dropped. Take runs after the filter, so missing ids do not use
         // up slots. A repeated id gives a repeated button.
         List<Product> favorites = (AppSettingsService.Current.FavoriteProductIds ?? [])
             .Select(id => searchableProducts?.FirstOrDefault(product => product.Id == id))
             .Where(product => product is not null)
             .Cast<Product>()
-            .Take(6)
+            .Take(AppSettingsService.MaxFavoriteProducts)
             .ToList();
 
         // A UniformGrid needs at least one column, so an empty list still gets 1. With 4
