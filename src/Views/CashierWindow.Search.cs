@@ -130,8 +130,7 @@ public sealed partial class CashierWindow : Window
         // up slots. A repeated id gives a repeated button.
         List<Product> favorites = (AppSettingsService.Current.FavoriteProductIds ?? [])
             .Select(id => searchableProducts?.FirstOrDefault(product => product.Id == id))
-            .Where(product => product is not null)
-            .Cast<Product>()
+            .OfType<Product>()
             .Take(AppSettingsService.MaxFavoriteProducts)
             .ToList();
 
