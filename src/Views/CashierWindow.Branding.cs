@@ -103,9 +103,9 @@ public sealed partial class CashierWindow : Window
         if (SubtitleText != null)
             SubtitleText.Text = AppSettingsService.BrandTagline;
 
-        var pal = PremiumThemeService.GetPalette();
+        var palette = PremiumThemeService.GetPalette();
         if (PremiumEditionBadge != null)
-            PremiumEditionBadge.Background = Brush(pal.Accent);
+            PremiumEditionBadge.Background = Brush(palette.Accent);
         // Only "Dark", in any casing, selects the dark colours. Every other theme value is treated
         // as light.
         var darkTheme = string.Equals(AppSettingsService.Current.Theme, "Dark", StringComparison.OrdinalIgnoreCase);
