@@ -144,9 +144,9 @@ namespace AlnoNor.Views
             // In the dark theme the cloud pill may be drawn light, with every channel at least
             // 230. Then its text must be dark; otherwise the text must be light, with every
             // channel at least 180.
-            bool polishedLightPill = fillColor != null && fillColor.Color.R >= 230 && fillColor.Color.G >= 230 && fillColor.Color.B >= 230;
+            bool lightPill = fillColor != null && fillColor.Color.R >= 230 && fillColor.Color.G >= 230 && fillColor.Color.B >= 230;
             bool readableDarkText = textColor != null
-                && (polishedLightPill
+                && (lightPill
                     ? textColor.Color.R <= 130 && textColor.Color.G <= 145 && textColor.Color.B <= 160
                     : textColor.Color.R >= 180 && textColor.Color.G >= 180 && textColor.Color.B >= 180);
             return sizeValid && readableDarkText;
