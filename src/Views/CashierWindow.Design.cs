@@ -145,10 +145,10 @@ public sealed partial class CashierWindow : Window
                 if (headerGrid.Children.Count > 1 && headerGrid.Children[1] is StackPanel statusPanel)
                     foreach (UIElement child in statusPanel.Children)
                     {
-                        if (child is Border b)
+                        if (child is Border badge)
                         {
-                            b.Height = 30; b.MinWidth = 132; b.Padding = new Thickness(10, 0, 10, 0);
-                            if (b.Child is TextBlock tb) tb.FontSize = 10;
+                            badge.Height = 30; badge.MinWidth = 132; badge.Padding = new Thickness(10, 0, 10, 0);
+                            if (badge.Child is TextBlock badgeText) badgeText.FontSize = 10;
                         }
                     }
             }
