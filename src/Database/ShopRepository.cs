@@ -921,11 +921,11 @@ FROM LegacyDebts d JOIN CustomerDebts cd ON cd.LegacyId=d.Id WHERE d.IsPaid=1;
                 command.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='SaleReceipts'";
                 bool hasReceipts = Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture) > 0;
                 command.CommandText = "SELECT COUNT(*) FROM sqlite_master WHERE type='table' AND name='Customers'";
-                bool hasDebts = Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture) > 0;
+                bool hasCustomers = Convert.ToInt32(command.ExecuteScalar(), CultureInfo.InvariantCulture) > 0;
                 // A backup is taken only for a non-empty store that has Sales but lacks
                 // SaleReceipts or Customers. That is a store the schema batch and the legacy
                 // import are about to change.
-                needsBackup = hasSales && (!hasReceipts || !hasDebts);
+                needsBackup = hasSales && (!hasReceipts || !hasCustomers);
             }
             if (needsBackup) BackupService.CreateAutomaticBackup();
         }
