@@ -108,10 +108,10 @@ public sealed class ProductSearchIndex
         // Iterates over a snapshot because a HashSet cannot be modified while it is being
         // enumerated. Transliteration runs on both the plain and the layout-swapped text, so
         // "vjkjrj" becomes "молоко" and then "moloko".
-        foreach (string base1 in variants.ToArray())
+        foreach (string variant in variants.ToArray())
         {
-            AddVariant(variants, CyrillicToLatin(base1));
-            AddVariant(variants, LatinToCyrillic(base1));
+            AddVariant(variants, CyrillicToLatin(variant));
+            AddVariant(variants, LatinToCyrillic(variant));
         }
         // Space-free copies let "cocacola" match "coca cola".
         foreach (string variant in variants.ToArray()) AddVariant(variants, variant.Replace(" ", string.Empty));
