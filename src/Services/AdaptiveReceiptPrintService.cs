@@ -211,7 +211,7 @@ internal static class AdaptiveReceiptPrintService
         var dashedSeparators = flatText.Contains("- - - - -");
         // A logo container is required only when a logo loads. Without a logo, the check passes on
         // text alone.
-        var logoExpectedOrFallbackQuiet = BrandVisualService.LoadLogo() != null;
+        var logoLoaded = BrandVisualService.LoadLogo() != null;
         var hasLogoContainer = false;
         foreach (Block block in document.Blocks)
         {
@@ -221,7 +221,7 @@ internal static class AdaptiveReceiptPrintService
                 break;
             }
         }
-        return containsBrand && containsAddress && dashedSeparators && (!logoExpectedOrFallbackQuiet || hasLogoContainer);
+        return containsBrand && containsAddress && dashedSeparators && (!logoLoaded || hasLogoContainer);
     }
 
     private static void AddLine(FlowDocument document, ReceiptPrintProfile profile, string left, string right, bool mutedLeft, bool boldRight)
