@@ -182,19 +182,19 @@ internal static class AdaptiveReceiptPrintService
     {
         var thermal58 = ResolveProfile(190, 900);
         var thermal80 = ResolveProfile(280, 1100);
-        var tablet = ResolveProfile(760, 1050);
+        var a4Page = ResolveProfile(760, 1050);
 
         var widthsPreserved = thermal58.PageWidth == 190 &&
                               thermal80.PageWidth == 280 &&
-                              tablet.PageWidth == 760;
+                              a4Page.PageWidth == 760;
         // Exact double comparisons hold here because these inputs produce whole-number widths and
         // paddings.
         var paddingsAdapt = thermal58.ContentWidth + thermal58.SidePadding * 2 == thermal58.PageWidth &&
                             thermal80.ContentWidth + thermal80.SidePadding * 2 == thermal80.PageWidth &&
-                            tablet.ContentWidth + tablet.SidePadding * 2 == tablet.PageWidth;
+                            a4Page.ContentWidth + a4Page.SidePadding * 2 == a4Page.PageWidth;
         var fontsAdapt = thermal58.BodyFontSize < thermal80.BodyFontSize &&
-                         thermal80.BodyFontSize <= tablet.BodyFontSize;
-        var centeredA4Body = tablet.ContentWidth <= 430 && tablet.SidePadding > 100;
+                         thermal80.BodyFontSize <= a4Page.BodyFontSize;
+        var centeredA4Body = a4Page.ContentWidth <= 430 && a4Page.SidePadding > 100;
 
         return widthsPreserved && paddingsAdapt && fontsAdapt && centeredA4Body;
     }
