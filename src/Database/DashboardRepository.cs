@@ -124,12 +124,12 @@ public sealed class DashboardRepository
         receiptCommand.CommandText = "SELECT COALESCE(AVG(CAST(Total AS REAL)),0) FROM SaleReceipts WHERE SaleDate >= $from AND SaleDate < $to AND Status='Completed'";
         receiptCommand.Parameters.AddWithValue("$from", SqlDate(from));
         receiptCommand.Parameters.AddWithValue("$to", SqlDate(to));
-        var receipts = ParseDecimal(receiptCommand.ExecuteScalar());
+        var receiptAverage = ParseDecimal(receiptCommand.ExecuteScalar());
         // A zero average means there were no completed receipts with a nonzero total, so positive
         // sale rows are averaged instead.
-        if (receipts > 0m)
+        if (receiptAverage > 0m)
         {
-            return receipts;
+            return receiptAverage;
         }
 
         using var salesCommand = connection.CreateCommand();
