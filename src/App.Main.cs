@@ -260,7 +260,7 @@ namespace AlnoNor
                     // The combined instruction layout is built and checked under the given root.
                     // The counts that follow only report what is on disk; the pass or fail result
                     // comes from this call alone.
-                    bool valid = InstructionLibraryService.EnsureCombinedLayoutAtRootForTest(root);
+                    bool valid = InstructionLibraryService.EnsureCombinedLayoutAt(root);
                     string directory = Path.Combine(root, "Instructions - Инструкции");
                     // Each subfolder counts as one language; PDF and MP4 files are counted through
                     // all levels below the instructions folder.

@@ -30,7 +30,7 @@ public static class InstructionLibraryService
         try
         {
             var program = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            EnsureCombinedLayoutAtRootForTest(program.Parent?.FullName ?? program.FullName);
+            EnsureCombinedLayoutAt(program.Parent?.FullName ?? program.FullName);
         }
         catch (Exception exception) when (exception is IOException || exception is UnauthorizedAccessException)
         {
@@ -41,7 +41,7 @@ public static class InstructionLibraryService
     /// Builds the combined folder under <paramref name="root"/> and returns true when it holds at
     /// least one language folder and every language folder has both a manual and a video.
     /// </summary>
-    public static bool EnsureCombinedLayoutAtRootForTest(string root)
+    public static bool EnsureCombinedLayoutAt(string root)
     {
         string combined = Path.Combine(root, CombinedFolderName);
         Directory.CreateDirectory(combined);

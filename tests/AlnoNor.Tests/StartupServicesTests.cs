@@ -34,7 +34,7 @@ public class StartupServicesTests
         File.WriteAllText(Path.Combine(root, "Инструкции", "руководство.pdf"), "pdf");
         File.WriteAllText(Path.Combine(root, "Инструкции", "видео.mp4"), "mp4");
 
-        Assert.True(InstructionLibraryService.EnsureCombinedLayoutAtRootForTest(root));
+        Assert.True(InstructionLibraryService.EnsureCombinedLayoutAt(root));
 
         string combined = Path.Combine(root, "Instructions - Инструкции");
         Assert.True(File.Exists(Path.Combine(combined, "Uzbek", "guide.mp4")));
@@ -51,6 +51,6 @@ public class StartupServicesTests
         Directory.CreateDirectory(english);
         File.WriteAllText(Path.Combine(english, "manual.pdf"), "pdf");
 
-        Assert.False(InstructionLibraryService.EnsureCombinedLayoutAtRootForTest(root));
+        Assert.False(InstructionLibraryService.EnsureCombinedLayoutAt(root));
     }
 }
