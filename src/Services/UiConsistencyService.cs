@@ -171,7 +171,7 @@ public static class UiConsistencyService
 
         if (string.Equals(button.Tag as string, "PosCheckoutAction", StringComparison.Ordinal))
         {
-            button.Width = double.NaN; button.Height = 40; button.MinWidth = 0; button.MinHeight = 40; button.MaxHeight = 40;
+            button.Width = double.NaN; button.Height = ActionHeight; button.MinWidth = 0; button.MinHeight = ActionHeight; button.MaxHeight = ActionHeight;
             button.Padding = new Thickness(9, 0, 9, 0); button.FontSize = 12.5; button.FontWeight = FontWeights.Bold;
             button.Cursor = Cursors.Hand;
             button.BorderThickness = new Thickness(1);
@@ -183,7 +183,7 @@ public static class UiConsistencyService
 
         if (string.Equals(button.Tag as string, "PosSecondaryAction", StringComparison.Ordinal))
         {
-            button.Height = 40; button.MinHeight = 40; button.MaxHeight = 40; button.MinWidth = 96;
+            button.Height = ActionHeight; button.MinHeight = ActionHeight; button.MaxHeight = ActionHeight; button.MinWidth = 96;
             button.Padding = new Thickness(12, 0, 12, 0); button.FontSize = 11; button.FontWeight = FontWeights.Bold;
             button.Cursor = Cursors.Hand;
             button.Background = NeutralButtonBackground(); button.BorderBrush = FrameBrush();
@@ -200,7 +200,7 @@ public static class UiConsistencyService
         }
         else
         {
-            button.Height = 40; button.MinHeight = 40; button.MaxHeight = 40; button.MinWidth = 96;
+            button.Height = ActionHeight; button.MinHeight = ActionHeight; button.MaxHeight = ActionHeight; button.MinWidth = 96;
             // FontSize and FontWeight are set before NormalizeWindowButtonWidth because it
             // measures the caption with the button's current font. Captions over 22 characters
             // drop to 11.
