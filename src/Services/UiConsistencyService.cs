@@ -388,8 +388,8 @@ public static class UiConsistencyService
 
     private static void StyleSelector(ComboBox box)
     {
-        box.Height = 40;
-        box.MinHeight = 40;
+        box.Height = InputHeight;
+        box.MinHeight = InputHeight;
         box.BorderThickness = new Thickness(1);
         box.BorderBrush = FrameBrush();
         box.FontSize = 13;
@@ -398,8 +398,8 @@ public static class UiConsistencyService
 
     private static void StyleDatePicker(DatePicker picker)
     {
-        picker.Height = 40;
-        picker.MinHeight = 40;
+        picker.Height = InputHeight;
+        picker.MinHeight = InputHeight;
         picker.BorderThickness = new Thickness(1);
         picker.BorderBrush = FrameBrush();
         picker.FontSize = 13;
