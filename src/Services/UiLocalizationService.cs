@@ -398,11 +398,11 @@ public static class UiLocalizationService
     {
         if (item is ItemsControl itemsControl)
         {
-            // ItemCollection derives from CollectionView, so the cast holds for every
+            // ItemCollection inherits Refresh from CollectionView, so no cast is needed for any
             // ItemsControl. Refresh throws InvalidOperationException while an add or edit
             // transaction is open or a refresh is deferred. That control then keeps its old text
             // until its next refresh. The items themselves are not changed.
-            try { ((CollectionView)itemsControl.Items).Refresh(); } catch (InvalidOperationException) { }
+            try { itemsControl.Items.Refresh(); } catch (InvalidOperationException) { }
         }
         var count = VisualTreeHelper.GetChildrenCount(item);
         for (var i = 0; i < count; i++) RefreshLocalizedItems(VisualTreeHelper.GetChild(item, i));
