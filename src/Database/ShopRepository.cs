@@ -967,7 +967,7 @@ FROM LegacyDebts d JOIN CustomerDebts cd ON cd.LegacyId=d.Id WHERE d.IsPaid=1;
 
     private static SaleReceipt ReadReceipt(SqliteDataReader reader)
     {
-        var result = new SaleReceipt
+        return new SaleReceipt
         {
             Id = Convert.ToInt64(reader.GetValue(0), CultureInfo.InvariantCulture),
             ReceiptNumber = Convert.ToString(reader.GetValue(1), CultureInfo.InvariantCulture) ?? string.Empty,
@@ -980,7 +980,6 @@ FROM LegacyDebts d JOIN CustomerDebts cd ON cd.LegacyId=d.Id WHERE d.IsPaid=1;
             ReturnedAt = reader.IsDBNull(8) ? null : ParseDate(reader.GetValue(8)),
             ItemsCount = Convert.ToInt32(reader.GetValue(9), CultureInfo.InvariantCulture)
         };
-        return result;
     }
 
     /// <summary>
