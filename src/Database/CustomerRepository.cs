@@ -328,7 +328,7 @@ public sealed class CustomerRepository
 
     private static CustomerDebt ReadDebt(SqliteDataReader reader)
     {
-        var debt = new CustomerDebt
+        return new CustomerDebt
         {
             Id = Convert.ToInt64(reader.GetValue(0), CultureInfo.InvariantCulture),
             CustomerId = reader.IsDBNull(1) ? 0L : Convert.ToInt64(reader.GetValue(1), CultureInfo.InvariantCulture),
@@ -343,7 +343,6 @@ public sealed class CustomerRepository
             LastPaymentMethod = reader.IsDBNull(10) ? string.Empty : Convert.ToString(reader.GetValue(10), CultureInfo.InvariantCulture) ?? string.Empty,
             LastPaymentAt = reader.IsDBNull(11) ? null : ParseDate(reader.GetValue(11))
         };
-        return debt;
     }
 
     /// <summary>
