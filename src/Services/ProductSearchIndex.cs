@@ -36,8 +36,7 @@ public sealed class ProductSearchIndex
         string normalized = NormalizeBarcode(barcode);
         if (normalized.Length == 0) return null;
         // With duplicate barcodes, the product that came first in the last Update wins.
-        var item = items.FirstOrDefault(item => string.Equals(item.Barcode, normalized, StringComparison.Ordinal));
-        return item?.Product;
+        return items.FirstOrDefault(item => string.Equals(item.Barcode, normalized, StringComparison.Ordinal))?.Product;
     }
 
     /// <summary>
