@@ -55,8 +55,7 @@ public static class OnlineUpdateService
         using var response = await client.SendAsync(request);
         response.EnsureSuccessStatusCode();
         var json = await response.Content.ReadAsStringAsync();
-        var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-        var manifest = JsonSerializer.Deserialize<OnlineUpdateManifest>(json, options);
+        var manifest = JsonSerializer.Deserialize<OnlineUpdateManifest>(json, new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
         ValidateManifest(manifest!);
         return manifest;
     }
