@@ -162,14 +162,12 @@ public sealed class ShiftRepository
             while (reader.Read())
             {
                 decimal total = ParseDecimal(reader.GetValue(1));
-                decimal cash;
-                decimal card;
 
                 PaymentTypeService.Split(
                     Convert.ToString(reader.GetValue(0), CultureInfo.InvariantCulture) ?? string.Empty,
                     total,
-                    out cash,
-                    out card);
+                    out decimal cash,
+                    out decimal card);
 
                 result.CashSales += cash;
                 result.CardSales += card;
@@ -186,14 +184,12 @@ public sealed class ShiftRepository
             while (reader.Read())
             {
                 decimal amount = ParseDecimal(reader.GetValue(1));
-                decimal cash;
-                decimal card;
 
                 PaymentTypeService.Split(
                     Convert.ToString(reader.GetValue(0), CultureInfo.InvariantCulture) ?? string.Empty,
                     amount,
-                    out cash,
-                    out card);
+                    out decimal cash,
+                    out decimal card);
 
                 // A return lowers the cash and card totals, yet it still adds one to Operations,
                 // just like a sale.
