@@ -261,7 +261,7 @@ namespace AlnoNor
                     // The counts that follow only report what is on disk; the pass or fail result
                     // comes from this call alone.
                     bool valid = InstructionLibraryService.EnsureCombinedLayoutAt(root);
-                    string directory = Path.Combine(root, "Instructions - Инструкции");
+                    string directory = Path.Combine(root, InstructionLibraryService.CombinedFolderName);
                     // Each subfolder counts as one language; PDF and MP4 files are counted through
                     // all levels below the instructions folder.
                     int languages = Directory.Exists(directory) ? Directory.GetDirectories(directory).Length : 0;
