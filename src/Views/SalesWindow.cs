@@ -62,10 +62,10 @@ void BuildInterface()
  salesEmptyPanel=new(){Width=360,HorizontalAlignment=HorizontalAlignment.Center,VerticalAlignment=VerticalAlignment.Center,IsHitTestVisible=false};salesEmptyText=new(){FontSize=16,FontWeight=FontWeights.SemiBold,HorizontalAlignment=HorizontalAlignment.Center,TextAlignment=TextAlignment.Center};salesEmptyText.SetResourceReference(TextBlock.ForegroundProperty,"InkBrush");salesEmptyHelpText=new(){FontSize=12,HorizontalAlignment=HorizontalAlignment.Center,TextAlignment=TextAlignment.Center,TextWrapping=TextWrapping.Wrap,Margin=new(0,6,0,0)};salesEmptyHelpText.SetResourceReference(TextBlock.ForegroundProperty,"MutedBrush");salesEmptyPanel.Children.Add(salesEmptyText);salesEmptyPanel.Children.Add(salesEmptyHelpText);dataArea.Children.Add(salesEmptyPanel);tableGrid.Children.Add(dataArea);table.Child=tableGrid;root.Children.Add(table);Content=root;
 }
 /// <summary>
-/// hasText is true when the box is empty or whitespace. The placeholder then shows and the clear
+/// searchEmpty is true when the box is empty or whitespace. The placeholder then shows and the clear
 /// button hides.
 /// </summary>
-void UpdateSearchVisuals() { bool hasText = string.IsNullOrWhiteSpace(SearchTextBox.Text); searchPlaceholder.Visibility = hasText ? Visibility.Visible : Visibility.Collapsed; clearSearchButton.Visibility = hasText ? Visibility.Collapsed : Visibility.Visible; }
+void UpdateSearchVisuals() { bool searchEmpty = string.IsNullOrWhiteSpace(SearchTextBox.Text); searchPlaceholder.Visibility = searchEmpty ? Visibility.Visible : Visibility.Collapsed; clearSearchButton.Visibility = searchEmpty ? Visibility.Collapsed : Visibility.Visible; }
 void ClearSearch() { SearchTextBox.Clear(); SearchTextBox.Focus(); Keyboard.Focus(SearchTextBox); }
 void SalesWindowPreviewKeyDown(object sender, System.Windows.Input.KeyEventArgs e)
 {
