@@ -75,23 +75,23 @@ public sealed partial class ReceiptWindow:Window
 
     string BuildText()
     {
-        var t=new StringBuilder();
-        t.AppendLine(AppSettingsService.ReceiptBrandName);
+        var text=new StringBuilder();
+        text.AppendLine(AppSettingsService.ReceiptBrandName);
         if(!string.IsNullOrWhiteSpace(AppSettingsService.ReceiptStoreAddress))
-            t.AppendLine(AppSettingsService.ReceiptStoreAddress);
+            text.AppendLine(AppSettingsService.ReceiptStoreAddress);
         // The copied text drops seconds from the time, while the window shows them.
-        t.AppendLine("# "+receipt.Number+"  "+receipt.Date.ToString("dd.MM.yyyy HH:mm"));
-        t.AppendLine(UiLocalizationService.T("ReceiptPaymentLabel")+": "+GetLocalizedPaymentType());
+        text.AppendLine("# "+receipt.Number+"  "+receipt.Date.ToString("dd.MM.yyyy HH:mm"));
+        text.AppendLine(UiLocalizationService.T("ReceiptPaymentLabel")+": "+GetLocalizedPaymentType());
         // Item lines carry name and amount only, without quantity or price. Subtotal and discount
         // are not copied.
-        foreach(var item in receipt.Items)t.AppendLine(item.Name+"  "+item.AmountText);
-        t.AppendLine(UiLocalizationService.T("ReceiptTotal")+": "+AppSettingsService.FormatMoney(receipt.Total));
+        foreach(var item in receipt.Items)text.AppendLine(item.Name+"  "+item.AmountText);
+        text.AppendLine(UiLocalizationService.T("ReceiptTotal")+": "+AppSettingsService.FormatMoney(receipt.Total));
         // Cash received and change are written only when above zero.
-        if(receipt.CashReceived>0)t.AppendLine(UiLocalizationService.T("CashReceived")+": "+
+        if(receipt.CashReceived>0)text.AppendLine(UiLocalizationService.T("CashReceived")+": "+
             AppSettingsService.FormatMoney(receipt.CashReceived));
-        if(receipt.Change>0)t.AppendLine(UiLocalizationService.T("ChangeAmount")+": "+
+        if(receipt.Change>0)text.AppendLine(UiLocalizationService.T("ChangeAmount")+": "+
             AppSettingsService.FormatMoney(receipt.Change));
-        return t.ToString();
+        return text.ToString();
     }
 
     Image? receiptLogoImage;
