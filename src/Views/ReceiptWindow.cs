@@ -102,7 +102,7 @@ public sealed partial class ReceiptWindow:Window
     {
         string? expectedName=AppSettingsService.ReceiptBrandName;
         receiptBrandName=expectedName??"";
-        var fallbackLogo=BrandVisualService.LoadLogo();
+        var brandLogo=BrandVisualService.LoadLogo();
         // Cleared on every pass, so the test check only sees an image placed by the current pass.
         receiptLogoImage=null;
         BrandNameText.Text=expectedName?.ToUpperInvariant()??"";
@@ -136,9 +136,9 @@ public sealed partial class ReceiptWindow:Window
             logoButton=child as ContentControl;
             if(logoButton!=null)break;
         }
-        if(logoButton!=null && fallbackLogo!=null)
+        if(logoButton!=null && brandLogo!=null)
         {
-            receiptLogoImage=new Image{Source=fallbackLogo,Stretch=System.Windows.Media.Stretch.Uniform};
+            receiptLogoImage=new Image{Source=brandLogo,Stretch=System.Windows.Media.Stretch.Uniform};
             // The template is cleared so the Border is shown as content rather than through a
             // template.
             logoButton.ContentTemplate=null;
