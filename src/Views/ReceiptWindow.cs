@@ -130,32 +130,32 @@ public sealed partial class ReceiptWindow:Window
         // 0.
         if(BrandNameText.Parent is not Panel textHostElement||
             textHostElement.Parent is not Panel host)return;
-        ContentControl? logoButton=null;
+        ContentControl? logoSlot=null;
         foreach(var child in host.Children)
         {
-            logoButton=child as ContentControl;
-            if(logoButton!=null)break;
+            logoSlot=child as ContentControl;
+            if(logoSlot!=null)break;
         }
-        if(logoButton!=null && brandLogo!=null)
+        if(logoSlot!=null && brandLogo!=null)
         {
             receiptLogoImage=new Image{Source=brandLogo,Stretch=System.Windows.Media.Stretch.Uniform};
             // The template is cleared so the Border is shown as content rather than through a
             // template.
-            logoButton.ContentTemplate=null;
-            logoButton.Content=new Border{
+            logoSlot.ContentTemplate=null;
+            logoSlot.Content=new Border{
                 Background=System.Windows.Media.Brushes.White,
                 CornerRadius=new CornerRadius(10),
                 Padding=new Thickness(8,4,8,4),
                 Child=receiptLogoImage};
-            logoButton.Visibility=Visibility.Visible;
+            logoSlot.Visibility=Visibility.Visible;
         }
-        else if(logoButton!=null)
+        else if(logoSlot!=null)
         {
             // Only the known RENTERO fallback receipt uses its bundled image.
             // A white-label receipt remains vector-only and never borrows the bundled RENTERO logo.
             bool fallbackBrand=string.Equals(AppSettingsService.ProgramName,"ALNONOR",
                 StringComparison.OrdinalIgnoreCase);
-            logoButton.Visibility=fallbackBrand?Visibility.Visible:Visibility.Collapsed;
+            logoSlot.Visibility=fallbackBrand?Visibility.Visible:Visibility.Collapsed;
         }
     }
 
