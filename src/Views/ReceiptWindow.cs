@@ -153,9 +153,9 @@ public sealed partial class ReceiptWindow:Window
         {
             // Only the known RENTERO fallback receipt uses its bundled image.
             // A white-label receipt remains vector-only and never borrows the bundled RENTERO logo.
-            bool fallbackBrand=string.Equals(AppSettingsService.ProgramName,"ALNONOR",
+            bool isDefaultBrand=string.Equals(AppSettingsService.ProgramName,"ALNONOR",
                 StringComparison.OrdinalIgnoreCase);
-            logoSlot.Visibility=fallbackBrand?Visibility.Visible:Visibility.Collapsed;
+            logoSlot.Visibility=isDefaultBrand?Visibility.Visible:Visibility.Collapsed;
         }
     }
 
