@@ -990,10 +990,10 @@ namespace AlnoNor.Views
             var scroll = grid != null && grid.Children.Count > 1 ? grid.Children[1] as ScrollViewer : null;
             var sections = scroll == null ? null : scroll.Content as StackPanel;
             if (sections == null) return;
-            var firstSection = FindSection(sections, LightThemeButton);
+            var themeSection = FindSection(sections, LightThemeButton);
             var languageSection = FindSection(sections, LanguageComboBox);
             var currencySection = FindSection(sections, CurrencyComboBox);
-            UIElement[] primary = new UIElement[] { firstSection, languageSection, currencySection };
+            UIElement[] primary = new UIElement[] { themeSection, languageSection, currencySection };
             foreach (var section in primary)
                 if (section != null && sections.Children.Contains(section)) sections.Children.Remove(section);
             int insert = 0;
