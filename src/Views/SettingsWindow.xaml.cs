@@ -996,9 +996,9 @@ namespace AlnoNor.Views
             UIElement[] primary = new UIElement[] { themeSection, languageSection, currencySection };
             foreach (var section in primary)
                 if (section != null && sections.Children.Contains(section)) sections.Children.Remove(section);
-            int insert = 0;
+            int insertIndex = 0;
             foreach (var section in primary)
-                if (section != null) sections.Children.Insert(insert++, section);
+                if (section != null) sections.Children.Insert(insertIndex++, section);
         }
 
         private void InsertPreferenceSearches()
@@ -1318,8 +1318,8 @@ namespace AlnoNor.Views
             row.Children.Add(changeCalculatorToggle);
             section.Child = row;
             var receiptSection = FindSection(sections, ReceiptToggle);
-            int insert = receiptSection == null ? sections.Children.Count : sections.Children.IndexOf(receiptSection) + 1;
-            sections.Children.Insert(insert, section);
+            int insertIndex = receiptSection == null ? sections.Children.Count : sections.Children.IndexOf(receiptSection) + 1;
+            sections.Children.Insert(insertIndex, section);
         }
 
         /// <summary>
