@@ -166,7 +166,7 @@ namespace AlnoNor.Views
             ProStatusTitleText.Text = "Состояние системы";
             ProStatusHelpText.Text = "Версия, резервные копии и состояние системы";
             ProVersionLabelText.Text = "Версия";
-            ProVersionValueText.Text = "v2.6.21";
+            ProVersionValueText.Text = "v" + OnlineUpdateService.CurrentVersion;
             ProBackupLabelText.Text = "Резерв";
             ProBackupValueText.Text = AppSettingsService.Current.AutoBackupEnabled ? "Готов" : "Выключен";
             ProCloudLabelText.Text = "Облако";
@@ -810,7 +810,7 @@ namespace AlnoNor.Views
                 {
                     // This version text is written separately from the one shown in
                     // LocalizeAndLoad. The two need to stay the same.
-                    UpdatesStatusText.Text = UiLocalizationService.T("CurrentLocalVersion").Replace("{0}", "2.6.21");
+                    UpdatesStatusText.Text = UiLocalizationService.T("CurrentLocalVersion").Replace("{0}", OnlineUpdateService.CurrentVersion);
                     MessageBox.Show(this, UpdatesStatusText.Text, AppSettingsService.ProgramName, MessageBoxButton.OK, MessageBoxImage.Information);
                     return;
                 }
