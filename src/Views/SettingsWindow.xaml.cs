@@ -1331,8 +1331,7 @@ namespace AlnoNor.Views
             if (sections == null || target == null) return null;
             foreach (UIElement child in sections.Children)
             {
-                var visual = child as System.Windows.Media.Visual;
-                if (child == target || (visual != null && visual.IsAncestorOf(target))) return child;
+                if (child == target || child.IsAncestorOf(target)) return child;
             }
             return null;
         }
