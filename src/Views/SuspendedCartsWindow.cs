@@ -268,9 +268,9 @@ public sealed class SuspendedCartsWindow : Window
     {
         // Buttons stay enabled while any row exists, since restore and delete fall back to the
         // first row.
-        bool hasSelection = cartsGrid.SelectedItem is SuspendedCart || cartsGrid.Items.Count > 0;
-        restoreButton.IsEnabled = hasSelection;
-        deleteButton.IsEnabled = hasSelection;
+        bool hasCarts = cartsGrid.SelectedItem is SuspendedCart || cartsGrid.Items.Count > 0;
+        restoreButton.IsEnabled = hasCarts;
+        deleteButton.IsEnabled = hasCarts;
     }
 
     private void RestoreSelected()
