@@ -207,14 +207,13 @@ public sealed class SuspendedCartsWindow : Window
 
     private static DataGridTextColumn Column(string header, string binding, DataGridLength width)
     {
-        var column = new DataGridTextColumn
+        return new DataGridTextColumn
         {
             Header = header,
             Binding = new System.Windows.Data.Binding(binding),
             Width = width,
             ElementStyle = CellTextStyle()
         };
-        return column;
     }
 
     private static Style CellTextStyle()
