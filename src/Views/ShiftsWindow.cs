@@ -119,10 +119,10 @@ namespace AlnoNor.Views
             StackPanel left = new() { VerticalAlignment = VerticalAlignment.Center };
             StackPanel titleRow = new() { Orientation = Orientation.Horizontal };
             titleRow.Children.Add(new TextBlock { Text = "КАССОВАЯ СМЕНА", Foreground = HeaderInk(), FontSize = 25, FontWeight = FontWeights.Bold });
-            Border mode = new() { CornerRadius = new CornerRadius(9), Padding = new Thickness(10, 5, 10, 5), Margin = new Thickness(14, 1, 0, 0) };
-            mode.SetResourceReference(Border.BackgroundProperty, "BrandButtonBrush");
-            mode.Child = new TextBlock { Text = "КОНТРОЛЬ СМЕНЫ", Foreground = Brushes.White, FontSize = 10, FontWeight = FontWeights.Bold };
-            titleRow.Children.Add(mode);
+            Border badge = new() { CornerRadius = new CornerRadius(9), Padding = new Thickness(10, 5, 10, 5), Margin = new Thickness(14, 1, 0, 0) };
+            badge.SetResourceReference(Border.BackgroundProperty, "BrandButtonBrush");
+            badge.Child = new TextBlock { Text = "КОНТРОЛЬ СМЕНЫ", Foreground = Brushes.White, FontSize = 10, FontWeight = FontWeights.Bold };
+            titleRow.Children.Add(badge);
             left.Children.Add(titleRow);
             // The localized tagline contains a literal program name, which is swapped here for the
             // configured one.
