@@ -9,7 +9,6 @@ using AlnoNor.Services;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using UiFocusManager = System.Windows.Input.FocusManager;
 
 namespace AlnoNor.Views
 {
@@ -507,7 +506,7 @@ namespace AlnoNor.Views
             // The entry is marked active before focusing, so the placeholder is hidden first.
             searchEntryActive = true;
             UpdateSearchPlaceholder();
-            UiFocusManager.SetFocusedElement(this, SearchTextBox);
+            FocusManager.SetFocusedElement(this, SearchTextBox);
             SearchTextBox.Focus();
             Keyboard.Focus(SearchTextBox);
             // Selecting all means the next scan replaces the previous code instead of appending to
@@ -527,7 +526,7 @@ namespace AlnoNor.Views
 
         internal bool ScannerSearchHasKeyboardFocus =>
             SearchTextBox != null &&
-            (SearchTextBox.IsKeyboardFocusWithin || ReferenceEquals(UiFocusManager.GetFocusedElement(this), SearchTextBox));
+            (SearchTextBox.IsKeyboardFocusWithin || ReferenceEquals(FocusManager.GetFocusedElement(this), SearchTextBox));
 
         internal bool ScannerVisualIsVisible => scannerPlate != null && scannerPlate.Visibility == Visibility.Visible;
 
