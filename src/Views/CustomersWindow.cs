@@ -262,7 +262,7 @@ public sealed class CustomersWindow : Window
             SelectionUnit = DataGridSelectionUnit.FullRow,
             HeadersVisibility = DataGridHeadersVisibility.Column,
             GridLinesVisibility = DataGridGridLinesVisibility.Horizontal,
-            RowHeight = 40,
+            RowHeight = UiConsistencyService.TableRowHeight,
             BorderThickness = new Thickness(1),
             CanUserAddRows = false,
             CanUserDeleteRows = false,
