@@ -230,7 +230,7 @@ public sealed class CustomersWindow : Window
         var button = new Button
         {
             Content = text,
-            Height = 40,
+            Height = UiConsistencyService.ActionHeight,
             FontSize = 13,
             FontWeight = FontWeights.Bold,
             Padding = new Thickness(13, 0, 13, 0),
