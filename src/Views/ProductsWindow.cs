@@ -686,14 +686,15 @@ namespace AlnoNor.Views
 
             try
             {
-                // The local delete comes first. If it throws, nothing is queued and the favourite
-                // entry is kept.
-                repository.DeleteProduct(selected.Id);
+                // The cloud delete is queued first. If queueing throws, nothing is deleted, so the
+                // product stays in the cloud and here alike; if the local delete throws, the
+                // favourite entry is kept.
                 if (SharedPosService.IsEnabled)
                 {
                     OfflineInventoryQueueService.EnqueueDelete(selected.Id);
                     CloudSyncService.RequestSync(force: false);
                 }
+                repository.DeleteProduct(selected.Id);
                 // Removes the deleted id from favourites so no stale entry remains.
                 AppSettingsService.RemoveFavoriteProduct(selected.Id);
                 RefreshProducts();

@@ -70,6 +70,20 @@ public sealed class CloudSyncTests : IClassFixture<CloudStandInFixture>, IDispos
     }
 
     [Fact]
+    public async Task StockEditSurvivesAnEditRefusedByALockedQueue()
+    {
+        UseStore(cloud.SharedStore, multiTerminal: true);
+        var product = NewProduct(6);
+        OfflineInventoryQueueService.EnqueueUpsert(product);
+        // The queue file held open elsewhere: the next edit fails instead of replacing the queue.
+        using (File.Open(Path.Combine(DataStorageService.DataDirectory, "pending-inventory-changes.json"), FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.ThrowsAny<IOException>(() => OfflineInventoryQueueService.EnqueueDelete(NextId()));
+
+        Assert.True(await CloudSyncService.SyncNowAsync(false));
+        Assert.Equal(6, new ShopRepository().GetProductById(product.Id)?.Quantity);
+    }
+
+    [Fact]
     public async Task SaleOnOneTillLowersStockOnTheSecondTill()
     {
         UseStore(cloud.SharedStore, multiTerminal: true);
